@@ -28,6 +28,19 @@ namespace EnvoyWatch
 		int ReSizingDataGridHashNum;
 		bool focusbestbusy = false;
 
+		public ReSizer(Form f)
+		{
+			myForm = f;
+			hash = new Hashtable();
+			ReSizingDataGridHash = new Hashtable();
+			DefaultLoad();
+		}
+
+		public ReSizer(Form f, ToolTip tt) : this(f)
+		{
+			FixToolTips(f, tt);
+		}
+
 		void FixEnterKey(object sender, KeyEventArgs e)
 		{
 			if (e.KeyCode.Equals(Keys.Enter))

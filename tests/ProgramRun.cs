@@ -1,0 +1,130 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using EnvoyWatch;
+using Microsoft.Win32;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EnvoyWatch.Tests
+{
+	/// <summary>
+	/// Runs the program as Main does, in a working directory of its own, with its port on one end
+	/// of a socat pty pair; the device stand-in (stubs/tracer.py) plays the tracer on the other.
+	/// </summary>
+	public class ProgramRun : IDisposable
+	{
+		public static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
+		public readonly string Dir = Path.Combine(Path.GetTempPath(), "ew-" + Guid.NewGuid().ToString("N"));
+		public readonly string Device;
+		public WecoForm Form;
+		private Process socat;
+
+		public ProgramRun()
+		{
+			Directory.CreateDirectory(Dir);
+			Environment.CurrentDirectory = Dir;
+			Device = Path.Combine(Dir, "device");
+			socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Dir + "/port pty,raw,echo=0,link=" + Device) { UseShellExecute = false });
+			Pump(() => File.Exists(Device) && File.Exists(Dir + "/port"), 10);
+			CommBase.CommBaseSettings port = new CommBase.CommBaseSettings();
+			port.portName = Dir + "/port";
+			port.SaveAsXML("EnvoyWatch.xml");
+			RegistryKey rk = Registry.LocalMachine.CreateSubKey(@"Software\ElbeTra\elens");
+			rk.SetValue("Run", Stubs + "/elens /NEW");
+			rk.DeleteValue("EnvoyWatchType", false);
+		}
+
+		/// <summary>Creates and shows the main form as Main does, then waits for its reader.</summary>
+		public ProgramRun Start()
+		{
+			Form = new WecoForm();
+			Form.Show();
+			WaitFor("Ready...");
+			return this;
+		}
+
+		public T Get<T>(string field)
+		{
+			return (T)typeof(WecoForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+		}
+
+		/// <summary>Clicks the tray menu item with this text, as a user would.</summary>
+		public void Click(string text)
+		{
+			NotifyIcon icon = Get<NotifyIcon>("notifyIcon1");
+			MenuItem item = icon.ContextMenu.MenuItems.Cast<MenuItem>().Concat(icon.ContextMenu.MenuItems[0].MenuItems.Cast<MenuItem>()).First(m => m.Text == text);
+			item.PerformClick();
+		}
+
+		/// <summary>The status list, oldest line first, without the time stamps.</summary>
+		public string[] Status
+		{
+			get { return Get<ListBox>("lb_Status").Items.Cast<object>().Reverse().Select(o => o.ToString().Substring(9)).ToArray(); }
+		}
+
+		public void WaitFor(string status, int count = 1)
+		{
+			Pump(() => Status.Count(s => s.StartsWith(status)) >= count, 60);
+		}
+
+		/// <summary>Pumps messages until done() holds; fails after seconds.</summary>
+		public static void Pump(Func<bool> done, double seconds)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while (!done())
+			{
+				Assert.True(DateTime.Now < end, "timed out");
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
+		}
+
+		/// <summary>Runs the device stand-in to its end, pumping messages, and returns what it printed.</summary>
+		public string Device_(string args)
+		{
+			Process p = Process.Start(new ProcessStartInfo("python3", Stubs + "/tracer.py " + args.Replace("DEV", Device)) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+			string output = "";
+			p.OutputDataReceived += (s, e) => { if (e.Data != null) output += e.Data + "\n"; };
+			p.BeginOutputReadLine();
+			Pump(() => p.HasExited, 120);
+			p.WaitForExit();
+			Assert.True(p.ExitCode == 0, p.StandardError.ReadToEnd() + output);
+			return output;
+		}
+
+		/// <summary>The lines the lens program stand-in wrote, once count of them are there.</summary>
+		public string[] Lens(int count)
+		{
+			Pump(() => File.Exists("elens.log") && File.ReadAllLines("elens.log").Length >= count, 60);
+			return File.ReadAllLines("elens.log");
+		}
+
+		/// <summary>DBL and the 512 values of the exported trace file.</summary>
+		public double[] Export()
+		{
+			return File.ReadAllLines(Dir + "/envoywch.tmp").Select(double.Parse).ToArray();
+		}
+
+		/// <summary>The radius in mm that the stand-in's ellipse has at exported index k.</summary>
+		public static double Ellipse(double a, double b, int k)
+		{
+			double t = 2 * Math.PI * (k - 128) / 512;
+			return 1 / Math.Sqrt(Math.Pow(Math.Sin(t) / (a / 2), 2) + Math.Pow(Math.Cos(t) / (b / 2), 2));
+		}
+
+		public void Dispose()
+		{
+			if (Form != null && !Form.IsDisposed)
+				Form.Close();
+			if (!socat.HasExited)
+				socat.Kill();
+			Environment.CurrentDirectory = Path.GetTempPath();
+		}
+	}
+}
