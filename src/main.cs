@@ -94,8 +94,8 @@ namespace EnvoyWatch
 
 				gp.AddPolygon(pts);
 				gp.CloseAllFigures();
-				Region reg = new Region(gp);
-				gp.Dispose();
+				// The filled path itself is tested: Mono's libgdiplus cannot turn a path this
+				// large into a Region and aborts.
              
 				// Scan for boundary points at a granular level
 				double j;
@@ -123,7 +123,7 @@ namespace EnvoyWatch
                    
 						// IsVisible tests against the filled polygon, so on a concave outline the
 						// ray stops at its first edge crossing from the centre.
-						valid = reg.IsVisible(p);
+						valid = gp.IsVisible(p);
 					}
 				
 					// The loop steps j once more after the first pixel found outside the region,
@@ -132,7 +132,7 @@ namespace EnvoyWatch
 				
 				}
 
-				reg.Dispose();
+				gp.Dispose();
 			}
 		}
 

@@ -26,8 +26,8 @@ def radii(a, b, n):
 class Line:
     def __init__(self, path):
         self.fd = os.open(path, os.O_RDWR | os.O_NOCTTY)
-        tty.setraw(self.fd)
-        termios.tcflush(self.fd, termios.TCOFLUSH)
+        # TCSANOW keeps what the program sent before the device was there (its SOH/STX).
+        tty.setraw(self.fd, termios.TCSANOW)
 
     def send(self, data):
         if isinstance(data, str):
