@@ -37,7 +37,7 @@ namespace EnvoyWatch
         /// <summary>
         /// Used in the blocker replies.
         /// </summary>
-        public byte[] CRLF = {13,10};
+        public string CRLF = "\r\n";
         private System.Windows.Forms.GroupBox groupBox1;
         private System.Windows.Forms.GroupBox groupBox2;
         private System.Windows.Forms.ListBox lb_Status;
@@ -55,6 +55,7 @@ namespace EnvoyWatch
         private System.Windows.Forms.MenuItem mi_OptronicsBinary;
         private System.Windows.Forms.MenuItem mi_FTX;
         private System.Windows.Forms.MenuItem mi_OMA;
+        private System.Windows.Forms.MenuItem mi_StepOneTwo;
         private System.Windows.Forms.MenuItem mi_TypeList;
 
         public WecoForm()
@@ -79,7 +80,8 @@ namespace EnvoyWatch
             mi_OptronicsBinary = new MenuItem("Optronics Binary",new EventHandler(OnOptronicsBinary));
             mi_FTX = new MenuItem("Gerber FTX", new EventHandler(OnFTX));
             mi_OMA = new MenuItem("OMA Tracer", new EventHandler(OnOMA));
-            mi_TypeList.MenuItems.AddRange(new MenuItem[] { mi_WECO,mi_OptronicsASCII,mi_OptronicsBinary, mi_FTX, mi_OMA });
+            mi_StepOneTwo = new MenuItem("Step One/Two Blocker", new EventHandler(OnStepOneTwo));
+            mi_TypeList.MenuItems.AddRange(new MenuItem[] { mi_WECO,mi_OptronicsASCII,mi_OptronicsBinary, mi_FTX, mi_OMA, mi_StepOneTwo });
 
             notifyIcon1.ContextMenu = new ContextMenu(new MenuItem[] { mi_TypeList, new MenuItem("-"), new MenuItem("Port Config", new EventHandler(OnConfigPort)), new MenuItem("Display Config", new EventHandler(OnConfigDisplay)), new MenuItem("Run at windows start", new EventHandler(OnAddStartup)), new MenuItem("-"), new MenuItem("Exit", new EventHandler(Exit)) });
 
@@ -269,16 +271,23 @@ namespace EnvoyWatch
             SetType();
         }
 
+        private void OnStepOneTwo(object sender, System.EventArgs e)
+        {
+            Common.SaveRegKey_LocalMachine(@"Software\ElbeTra\elens", "EnvoyWatchType", "5");
+            SetType();
+        }
+
         private void SetType()
         {
             // With no stored value, the type falls back to "4", the OMA tracer. Any value that is
-            // not 1 to 4 selects WECO.
+            // not 1 to 5 selects WECO.
             string envoytype = Common.LoadRegKey_LocalMachine(@"Software\ElbeTra\elens", "EnvoyWatchType", "4");
             mi_WECO.Checked = false;
             mi_OptronicsASCII.Checked = false;
             mi_OptronicsBinary.Checked = false;
             mi_FTX.Checked = false;
             mi_OMA.Checked = false;
+            mi_StepOneTwo.Checked = false;
             if (envoytype == "1")
                 mi_OptronicsASCII.Checked = true;
             else if (envoytype == "2")
@@ -287,6 +296,8 @@ namespace EnvoyWatch
                 mi_FTX.Checked = true;
             else if (envoytype == "4")
                 mi_OMA.Checked = true;
+            else if (envoytype == "5")
+                mi_StepOneTwo.Checked = true;
             else
                 mi_WECO.Checked = true;
             // The old reader must stop before a new one opens the same port. The wait pumps
@@ -305,6 +316,8 @@ namespace EnvoyWatch
                 trd = new System.Threading.Thread(new System.Threading.ThreadStart(ThreadTaskFTX));
             else if (envoytype == "4")
                 trd = new System.Threading.Thread(new System.Threading.ThreadStart(ThreadTaskOMA));
+            else if (envoytype == "5")
+                trd = new System.Threading.Thread(new System.Threading.ThreadStart(ThreadTaskStepOneTwo));
             else
                 trd = new System.Threading.Thread(new System.Threading.ThreadStart(ThreadTaskWECO));
             // A background thread cannot keep the process alive after the form exits.
@@ -835,7 +848,7 @@ namespace EnvoyWatch
         }
 
         /// <summary>
-        /// This loop serves a blocker. Nothing in SetType starts this thread.
+        /// This loop serves a blocker. SetType starts it for device type 5.
         /// </summary>
         private void ThreadTaskStepOneTwo()
         {
@@ -915,8 +928,7 @@ namespace EnvoyWatch
                                         // of 25 points or fewer are not resampled or sent.
                                         if (ii.pt.Length > WECO_EOM) // if we have something
                                             Common.ConvertShapes(out wt, 100, ii.pt, ii.pt.Length);
-                                        // Adding a byte array to a string inserts the array's type
-                                        // name, not the CR LF bytes.
+                                        // Each reply line ends with CR LF.
                                         cb.SendBlocked("JOB " + jobname + CRLF);
                                         if (!isstep2)
                                         {
@@ -971,7 +983,7 @@ namespace EnvoyWatch
                                             cb.SendBlocked("PD " + ii.right.FPD.ToString("N2") + " " + ii.left.FPD.ToString("N2") + CRLF);
                                             cb.SendBlocked("NPD " + ii.right.NPD.ToString("N2") + " " + ii.left.NPD.ToString("N2") + CRLF);
                                             cb.SendBlocked("A " + ii.A.ToString("N2") + " " + ii.A.ToString("N2") + CRLF);
-                                            cb.SendBlocked("B " + ii.A.ToString("N2") + " " + ii.B.ToString("N2") + CRLF);
+                                            cb.SendBlocked("B " + ii.B.ToString("N2") + " " + ii.B.ToString("N2") + CRLF);
                                             cb.SendBlocked("DBL " + ii.DBL.ToString("N2") + " " + ii.DBL.ToString("N2") + CRLF);
                                             if (ii.right.SEG != 0 || ii.left.SEG != 0)
                                                 cb.SendBlocked("SEGH " + ii.right.SEG.ToString("N2") + " " + ii.left.SEG.ToString("N2") + CRLF);
