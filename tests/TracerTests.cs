@@ -1,0 +1,122 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace EnvoyWatch.Tests
+{
+	public class TracerTests
+	{
+		/// <summary>
+		/// Checks the last export against the stand-in's ellipse, and that e.lens was started
+		/// with /TRACING on the file that elens.ini names.
+		/// </summary>
+		private static void CheckExport(ProgramRun run, int lenscount, double dbl, double a, double b, double tolerance)
+		{
+			string lens = run.Lens(lenscount)[lenscount - 1];
+			string file = run.Dir + "/envoywch.tmp";
+			Assert.Equal("args:/TRACING tracefile:" + file + " dbl:" + dbl * 100 + " points:512", lens);
+			Assert.Contains("tracefile=" + run.Dir + "\\envoywch.tmp", File.ReadAllText("elens.ini"));
+			double[] export = run.Export();
+			Assert.Equal(dbl * 100, export[0]);
+			foreach (int k in new int[] { 0, 50, 128, 200, 256, 300, 384, 470 })
+				Assert.InRange(export[k + 1], ProgramRun.Ellipse(a, b, k) * 100 - tolerance, ProgramRun.Ellipse(a, b, k) * 100 + tolerance);
+		}
+
+		[Fact]
+		public void WecoTraceIsAnsweredExportedAndOpened()
+		{
+			using (ProgramRun run = new ProgramRun().Start())
+			{
+				run.Click("Weco Trace I/II");
+				run.WaitFor("Ready...", 2);
+				Assert.Equal("got 06 17 19\n", run.Device_("weco DEV --dbl 18 --a 50 --b 40"));
+				CheckExport(run, 1, 18, 50, 40, 0.51);
+				// A packet that runs past the struct's size with no EOM is dropped; the next one
+				// comes through.
+				Assert.Equal("got 06 17 19\n", run.Device_("weco DEV --dbl 17.5 --a 46 --b 30 --overrun"));
+				CheckExport(run, 2, 17.5, 46, 30, 0.51);
+				Assert.Contains("Incorrect packet size", run.Status);
+			}
+		}
+
+		[Fact]
+		public void OptronicsAsciiTraceIsExportedAndOpened()
+		{
+			using (ProgramRun run = new ProgramRun().Start())
+			{
+				run.Click("Optronics ASCII");
+				run.WaitFor("Ready...", 2);
+				Assert.Equal("got 01\nsent 400 values\n", run.Device_("ascii DEV --job 1234 --dbl 18 --a 52 --b 38"));
+				CheckExport(run, 1, 18, 52, 38, 8);
+				Assert.Contains("Receiving job 1234", run.Status);
+			}
+		}
+
+		[Fact]
+		public void OptronicsBinaryTraceIsExportedAndOpened()
+		{
+			using (ProgramRun run = new ProgramRun().Start())
+			{
+				run.Click("Optronics Binary");
+				run.WaitFor("Ready...", 2);
+				Assert.Equal("got 02\nsent 400 values\n", run.Device_("binary DEV --job 99 --dbl 16.5 --a 44 --b 33"));
+				CheckExport(run, 1, 16.5, 44, 33, 8);
+			}
+		}
+
+		[Fact]
+		public void FtxTraceIsExportedAndAStrayLineIsSkipped()
+		{
+			using (ProgramRun run = new ProgramRun().Start())
+			{
+				run.Click("Gerber FTX");
+				run.WaitFor("Ready...", 2);
+				run.Device_("ftx DEV --job 77 --dbl 17 --a 48 --b 36");
+				CheckExport(run, 1, 17, 48, 36, 8);
+				string first = File.ReadAllText("envoywch.tmp");
+				run.Device_("ftx DEV --job 77 --dbl 17 --a 48 --b 36 --stray");
+				run.Lens(2);
+				Assert.Equal(first, File.ReadAllText("envoywch.tmp"));
+			}
+		}
+
+		[Fact]
+		public void OmaExchangeIsAnsweredAndItsTraceExported()
+		{
+			using (ProgramRun run = new ProgramRun().Start())
+			{
+				string[] answers = run.Device_("oma DEV --job 4711 --dbl 19 --a 54 --b 40 --points 360 --zero").Split('\n');
+				Assert.Equal("ACK, answer: ANS=INI | STATUS=0 | ", answers[0]);
+				Assert.Equal("ACK, answer: ANS=INI | STATUS=0 | DEF=VEN;TRACER;1;0 | TRCFMT=1;360;E;B;F | ", answers[1]);
+				Assert.Contains("JOB=4711 | STATUS=0 | TRCFMT=1;360;E;B;F", answers[2]);
+				Assert.Contains("JOB=4711 | STATUS=0", answers[3]);
+				// FlipOMASide moves its last quarter by one more sample than the others.
+				CheckExport(run, 1, 19, 54, 40, 20);
+			}
+		}
+
+		[Fact]
+		public void BlockerGetsTheJobsStepOneAndTwoLines()
+		{
+			using (ProgramRun run = new ProgramRun().Start())
+			{
+				run.Click("Step One/Two Blocker");
+				run.WaitFor("Ready...", 2);
+				File.Copy(ProgramRun.Stubs + "/JOB1.job", "JOB1.job");
+				string[] one = run.Device_("blocker DEV --job JOB1 --step 1").Split('\n');
+				Assert.Equal(new[] { "ACK", "JOB JOB1", "DIAM 65.00 65.00", "AXIS 90 85", "SEGIN 2.50 2.00" }, one.Take(5));
+				Assert.Contains("PAL 2.25 2.25", one);
+				Assert.Equal(new[] { "EDB 4 5", "20.00" }, one.SkipWhile(l => !l.StartsWith("EDB")).Take(2));
+				Assert.Equal(100, one.SkipWhile(l => !l.StartsWith("EDB")).Skip(1).TakeWhile(l => l != "EOT").Count());
+				string[] two = run.Device_("blocker DEV --job JOB1 --step 2").Split('\n');
+				Assert.Contains("A 50.00 50.00", two);
+				Assert.Contains("B 40.00 40.00", two);
+				Assert.Contains("DBL 18.00 18.00", two);
+				Assert.Contains("SPHP -1.25 -1.00", two);
+				Assert.Equal("ACK\nNAK\n", run.Device_("blocker DEV --job NOSUCH --step 1"));
+				Assert.Equal("NAK\n", run.Device_("blocker DEV --job JOB1 --first HELLO"));
+			}
+		}
+	}
+}
