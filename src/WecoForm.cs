@@ -201,11 +201,14 @@ namespace EnvoyWatch
         #region Menu handlers
         private void WecoForm_Load(object sender, System.EventArgs e)
         {
+            // Mono raises Load again each time the handle is recreated, as a ShowInTaskbar change
+            // does; this setup runs once, as on Windows.
+            this.Load -= new System.EventHandler(this.WecoForm_Load);
             this.ShowInTaskbar = false;
             // Starts hidden so the program lives only in the tray. vstatus must match Visible for
-            // the icon click toggle to work.
-            this.Visible = false;
-            vstatus = false;
+            // the icon click toggle to work. The hide is posted: Show makes the form visible again
+            // after Load returns.
+            this.BeginInvoke(new MethodInvoker(HideWindow));
         }
 
         // The main entry point for the application.

@@ -20,11 +20,15 @@ namespace EnvoyWatch
 		public ShellShortcut(string linkPath)
 		{
 			file = linkPath;
-			if (!File.Exists(file))
-				return;
-			foreach (string line in File.ReadAllLines(file))
-				if (line.StartsWith("Path="))
-					Path = line.Substring(5);
+			try
+			{
+				foreach (string line in File.ReadAllLines(file))
+					if (line.StartsWith("Path="))
+						Path = line.Substring(5);
+			}
+			catch (IOException)
+			{
+			}
 		}
 
 		public void Save()

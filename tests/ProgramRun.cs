@@ -24,6 +24,14 @@ namespace EnvoyWatch.Tests
 		public readonly string Device;
 		public WecoForm Form;
 		private Process socat;
+		private static Exception unexpected;
+
+		static ProgramRun()
+		{
+			// Mono may still send a paint to the windows of a form that was just closed; that is
+			// no fault of the program.
+			Application.ThreadException += (s, e) => { if (!(e.Exception is ObjectDisposedException)) unexpected = e.Exception; };
+		}
 
 		public ProgramRun()
 		{
@@ -40,11 +48,15 @@ namespace EnvoyWatch.Tests
 			rk.DeleteValue("EnvoyWatchType", false);
 		}
 
-		/// <summary>Creates and shows the main form as Main does, then waits for its reader.</summary>
+		/// <summary>
+		/// Creates and shows the main form as Main does, then waits until it has hidden itself and
+		/// its reader is ready.
+		/// </summary>
 		public ProgramRun Start()
 		{
 			Form = new WecoForm();
 			Form.Show();
+			Pump(() => !Form.Visible, 10);
 			WaitFor("Ready...");
 			return this;
 		}
@@ -60,6 +72,36 @@ namespace EnvoyWatch.Tests
 			NotifyIcon icon = Get<NotifyIcon>("notifyIcon1");
 			MenuItem item = icon.ContextMenu.MenuItems.Cast<MenuItem>().Concat(icon.ContextMenu.MenuItems[0].MenuItems.Cast<MenuItem>()).First(m => m.Text == text);
 			item.PerformClick();
+		}
+
+		/// <summary>Clicks the tray icon itself.</summary>
+		public void ClickIcon()
+		{
+			typeof(NotifyIcon).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Get<NotifyIcon>("notifyIcon1"), new object[] { EventArgs.Empty });
+		}
+
+		/// <summary>
+		/// Runs act, from inside the modal loop that shows it, on the first visible form whose
+		/// type is named typename.
+		/// </summary>
+		public static void OnDialog(string typename, Action<Form> act)
+		{
+			System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
+			t.Interval = 100;
+			t.Tick += (s, e) =>
+			{
+				Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x.GetType().Name == typename);
+				if (f == null)
+					return;
+				t.Stop();
+				act(f);
+			};
+			t.Start();
+		}
+
+		public static Button Button(Form f, string text)
+		{
+			return f.Controls.OfType<Button>().First(b => b.Text == text);
 		}
 
 		/// <summary>The status list, oldest line first, without the time stamps.</summary>
@@ -125,6 +167,9 @@ namespace EnvoyWatch.Tests
 			if (!socat.HasExited)
 				socat.Kill();
 			Environment.CurrentDirectory = Path.GetTempPath();
+			Exception e = unexpected;
+			unexpected = null;
+			Assert.True(e == null, e == null ? "" : e.ToString());
 		}
 	}
 }
