@@ -204,10 +204,10 @@ namespace EnvoyWatch
             // Mono raises Load again each time the handle is recreated, as a ShowInTaskbar change
             // does; this setup runs once, as on Windows.
             this.Load -= new System.EventHandler(this.WecoForm_Load);
-            this.ShowInTaskbar = false;
             // Starts hidden so the program lives only in the tray. vstatus must match Visible for
             // the icon click toggle to work. The hide is posted: Show makes the form visible again
-            // after Load returns.
+            // after Load returns, and a ShowInTaskbar change while the window is being made leaves
+            // Mono's first window on the screen.
             this.BeginInvoke(new MethodInvoker(HideWindow));
         }
 
