@@ -34,7 +34,7 @@ namespace EnvoyWatch.Tests
 		{
 			using (ProgramRun run = new ProgramRun().Start())
 			{
-				bool emptyboxsaves = true, fullsaves = false;
+				bool emptyboxsaves = true, textboxsaves = true, fullsaves = false;
 				string error = "";
 				// With no displaycalib.xml yet, the dialog first tells so in a message box.
 				ProgramRun.OnDialog("MessageBoxForm", m =>
@@ -45,6 +45,8 @@ namespace EnvoyWatch.Tests
 						TextBox[] boxes = new[] { "tb_Horiz100", "tb_Horiz200", "tb_Vert100", "tb_Vert200" }.Select(n => (TextBox)f.Controls.Find(n, true)[0]).ToArray();
 						boxes[0].Text = "";
 						emptyboxsaves = ProgramRun.Button(f, "Save").Enabled;
+						boxes[1].Text = "abc";
+						textboxsaves = ProgramRun.Button(f, "Save").Enabled;
 						error = ((ErrorProvider)typeof(DisplayCalibration).GetField("errorProvider1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f)).GetError(boxes[0]);
 						boxes[0].Text = "99";
 						boxes[1].Text = "201";
@@ -56,6 +58,7 @@ namespace EnvoyWatch.Tests
 				});
 				run.Click("Display Config");
 				Assert.False(emptyboxsaves);
+				Assert.False(textboxsaves);
 				Assert.Equal("Please enter a value", error);
 				Assert.True(fullsaves);
 				displaycalib dc = (displaycalib)XmlSerializationBase.Load("displaycalib.xml", typeof(displaycalib));

@@ -40,28 +40,18 @@ namespace EnvoyWatch.Tests
 			}
 		}
 
-		[Fact]
-		public void OptronicsAsciiTraceIsExportedAndOpened()
+		[Theory]
+		[InlineData("Optronics ASCII", "ascii", "01", 1234, 18, 52, 38)]
+		[InlineData("Optronics Binary", "binary", "02", 99, 16.5, 44, 33)]
+		public void OptronicsTraceIsExportedAndOpened(string item, string mode, string start, int job, double dbl, double a, double b)
 		{
 			using (ProgramRun run = new ProgramRun().Start())
 			{
-				run.Click("Optronics ASCII");
+				run.Click(item);
 				run.WaitFor("Ready...", 2);
-				Assert.Equal("got 01\nsent 400 values\n", run.Device_("ascii DEV --job 1234 --dbl 18 --a 52 --b 38"));
-				CheckExport(run, 1, 18, 52, 38, 8);
-				Assert.Contains("Receiving job 1234", run.Status);
-			}
-		}
-
-		[Fact]
-		public void OptronicsBinaryTraceIsExportedAndOpened()
-		{
-			using (ProgramRun run = new ProgramRun().Start())
-			{
-				run.Click("Optronics Binary");
-				run.WaitFor("Ready...", 2);
-				Assert.Equal("got 02\nsent 400 values\n", run.Device_("binary DEV --job 99 --dbl 16.5 --a 44 --b 33"));
-				CheckExport(run, 1, 16.5, 44, 33, 8);
+				Assert.Equal("got " + start + "\nsent 400 values\n", run.Device_(mode + " DEV --job " + job + " --dbl " + dbl + " --a " + a + " --b " + b));
+				CheckExport(run, 1, dbl, a, b, 8);
+				Assert.Contains("Receiving job " + job, run.Status);
 			}
 		}
 
