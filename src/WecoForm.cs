@@ -1577,6 +1577,9 @@ namespace EnvoyWatch
 
         private void Exit(object sender, EventArgs e)
         {
+            // Under Mono a tray icon still shown when the program ends is finalized during
+            // shutdown, which then crashes or hangs; hidden first, the process ends.
+            notifyIcon1.Visible = false;
             Close();
         }
 
