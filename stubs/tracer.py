@@ -57,8 +57,8 @@ def hundredths(r):
 
 def weco(line, args):
     r = hundredths(radii(args.a, args.b, 512))
-    circ = int(round(sum(math.hypot(r[i] * math.sin(2 * math.pi * i / 512) - r[i - 1] * math.sin(2 * math.pi * (i - 1) / 512),
-                                    r[i] * math.cos(2 * math.pi * i / 512) - r[i - 1] * math.cos(2 * math.pi * (i - 1) / 512)) for i in range(512))))
+    xy = [(v * math.sin(2 * math.pi * i / 512), v * math.cos(2 * math.pi * i / 512)) for i, v in enumerate(r)]
+    circ = int(round(sum(math.dist(xy[i], xy[i - 1]) for i in range(512))))
     body = struct.pack("<hhh511h", int(round(args.dbl * 100)), circ, r[0], *r[1:])
     packet = bytearray([SOM])
     for c in body:

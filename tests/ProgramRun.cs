@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using EnvoyWatch;
 using Microsoft.Win32;
 using Xunit;
 
@@ -128,7 +127,7 @@ namespace EnvoyWatch.Tests
 		}
 
 		/// <summary>Runs the device stand-in to its end, pumping messages, and returns what it printed.</summary>
-		public string Device_(string args)
+		public string RunDevice(string args)
 		{
 			Process p = Process.Start(new ProcessStartInfo("python3", Stubs + "/tracer.py " + args.Replace("DEV", Device)) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
 			string output = "";

@@ -30,11 +30,11 @@ namespace EnvoyWatch.Tests
 			{
 				run.Click("Weco Trace I/II");
 				run.WaitFor("Ready...", 2);
-				Assert.Equal("got 06 17 19\n", run.Device_("weco DEV --dbl 18 --a 50 --b 40"));
+				Assert.Equal("got 06 17 19\n", run.RunDevice("weco DEV --dbl 18 --a 50 --b 40"));
 				CheckExport(run, 1, 18, 50, 40, 0.51);
 				// A packet that runs past the struct's size with no EOM is dropped; the next one
 				// comes through.
-				Assert.Equal("got 06 17 19\n", run.Device_("weco DEV --dbl 17.5 --a 46 --b 30 --overrun"));
+				Assert.Equal("got 06 17 19\n", run.RunDevice("weco DEV --dbl 17.5 --a 46 --b 30 --overrun"));
 				CheckExport(run, 2, 17.5, 46, 30, 0.51);
 				Assert.Contains("Incorrect packet size", run.Status);
 			}
@@ -49,7 +49,7 @@ namespace EnvoyWatch.Tests
 			{
 				run.Click(item);
 				run.WaitFor("Ready...", 2);
-				Assert.Equal("got " + start + "\nsent 400 values\n", run.Device_(mode + " DEV --job " + job + " --dbl " + dbl + " --a " + a + " --b " + b));
+				Assert.Equal("got " + start + "\nsent 400 values\n", run.RunDevice(mode + " DEV --job " + job + " --dbl " + dbl + " --a " + a + " --b " + b));
 				CheckExport(run, 1, dbl, a, b, 8);
 				Assert.Contains("Receiving job " + job, run.Status);
 			}
@@ -62,10 +62,10 @@ namespace EnvoyWatch.Tests
 			{
 				run.Click("Gerber FTX");
 				run.WaitFor("Ready...", 2);
-				run.Device_("ftx DEV --job 77 --dbl 17 --a 48 --b 36");
+				run.RunDevice("ftx DEV --job 77 --dbl 17 --a 48 --b 36");
 				CheckExport(run, 1, 17, 48, 36, 8);
 				string first = File.ReadAllText("envoywch.tmp");
-				run.Device_("ftx DEV --job 77 --dbl 17 --a 48 --b 36 --stray");
+				run.RunDevice("ftx DEV --job 77 --dbl 17 --a 48 --b 36 --stray");
 				run.Lens(2);
 				Assert.Equal(first, File.ReadAllText("envoywch.tmp"));
 			}
@@ -76,7 +76,7 @@ namespace EnvoyWatch.Tests
 		{
 			using (ProgramRun run = new ProgramRun().Start())
 			{
-				string[] answers = run.Device_("oma DEV --job 4711 --dbl 19 --a 54 --b 40 --points 360 --zero").Split('\n');
+				string[] answers = run.RunDevice("oma DEV --job 4711 --dbl 19 --a 54 --b 40 --points 360 --zero").Split('\n');
 				Assert.Equal("ACK, answer: ANS=INI | STATUS=0 | ", answers[0]);
 				Assert.Equal("ACK, answer: ANS=INI | STATUS=0 | DEF=VEN;TRACER;1;0 | TRCFMT=1;360;E;B;F | ", answers[1]);
 				Assert.Contains("JOB=4711 | STATUS=0 | TRCFMT=1;360;E;B;F", answers[2]);
@@ -94,18 +94,18 @@ namespace EnvoyWatch.Tests
 				run.Click("Step One/Two Blocker");
 				run.WaitFor("Ready...", 2);
 				File.Copy(ProgramRun.Stubs + "/JOB1.job", "JOB1.job");
-				string[] one = run.Device_("blocker DEV --job JOB1 --step 1").Split('\n');
+				string[] one = run.RunDevice("blocker DEV --job JOB1 --step 1").Split('\n');
 				Assert.Equal(new[] { "ACK", "JOB JOB1", "DIAM 65.00 65.00", "AXIS 90 85", "SEGIN 2.50 2.00" }, one.Take(5));
 				Assert.Contains("PAL 2.25 2.25", one);
 				Assert.Equal(new[] { "EDB 4 5", "20.00" }, one.SkipWhile(l => !l.StartsWith("EDB")).Take(2));
 				Assert.Equal(100, one.SkipWhile(l => !l.StartsWith("EDB")).Skip(1).TakeWhile(l => l != "EOT").Count());
-				string[] two = run.Device_("blocker DEV --job JOB1 --step 2").Split('\n');
+				string[] two = run.RunDevice("blocker DEV --job JOB1 --step 2").Split('\n');
 				Assert.Contains("A 50.00 50.00", two);
 				Assert.Contains("B 40.00 40.00", two);
 				Assert.Contains("DBL 18.00 18.00", two);
 				Assert.Contains("SPHP -1.25 -1.00", two);
-				Assert.Equal("ACK\nNAK\n", run.Device_("blocker DEV --job NOSUCH --step 1"));
-				Assert.Equal("NAK\n", run.Device_("blocker DEV --job JOB1 --first HELLO"));
+				Assert.Equal("ACK\nNAK\n", run.RunDevice("blocker DEV --job NOSUCH --step 1"));
+				Assert.Equal("NAK\n", run.RunDevice("blocker DEV --job JOB1 --first HELLO"));
 			}
 		}
 	}
