@@ -1046,8 +1046,8 @@ namespace EnvoyWatch
         }
 
         /// <summary>
-        /// Reverses each quarter of the ring into the mirrored quarter, then puts index 0 back as
-        /// it was. With 512 points, ret[511] = pt[0], ret[384] = pt[128] and ret[256] = pt[256].
+        /// Mirrors the ring, ret[i] = pt[points - i], quarter by quarter, then puts index 0 back as
+        /// it was. With 512 points, ret[511] = pt[1], ret[384] = pt[128] and ret[256] = pt[256].
         /// </summary>
         public double[] FlipOMASide(double[] pt, int points)
         {
@@ -1055,7 +1055,7 @@ namespace EnvoyWatch
             int i;
             int j;
             i = points - 1;
-            for (j = 0; j < points / 4; j++, i--)
+            for (j = 1; j < points / 4; j++, i--)
                 ret[i] = pt[j];
             i = points * 3 / 4;
             for (j = points / 4; j < points / 2; j++, i--)
@@ -1151,11 +1151,10 @@ namespace EnvoyWatch
             int pos;
             char cr = (char)(0x0D);
             pos = ins.IndexOf(field + "=");
-            // When the field starts the text, the returned line still includes the "FIELD="
-            // prefix, while later matches return only the value. If the text holds no CR at all,
-            // Substring throws.
+            // Returns the field's value up to the next CR. When the field starts the text and the
+            // text holds no CR at all, Substring throws.
             if (pos == 0)
-                ins = ins.Substring(0, ins.IndexOf(cr));
+                ins = ins.Substring(field.Length + 1, ins.IndexOf(cr) - field.Length - 1);
             else if (pos == -1)
                 ins = "";
             else

@@ -79,10 +79,9 @@ namespace EnvoyWatch.Tests
 				string[] answers = run.RunDevice("oma DEV --job 4711 --dbl 19 --a 54 --b 40 --points 360 --zero").Split('\n');
 				Assert.Equal("ACK, answer: ANS=INI | STATUS=0 | ", answers[0]);
 				Assert.Equal("ACK, answer: ANS=INI | STATUS=0 | DEF=VEN;TRACER;1;0 | TRCFMT=1;360;E;B;F | ", answers[1]);
-				Assert.Contains("JOB=4711 | STATUS=0 | TRCFMT=1;360;E;B;F", answers[2]);
-				Assert.Contains("JOB=4711 | STATUS=0", answers[3]);
-				// FlipOMASide moves its last quarter by one more sample than the others.
-				CheckExport(run, 1, 19, 54, 40, 20);
+				Assert.Equal("ACK, answer: ANS=TRACER | JOB=4711 | STATUS=0 | TRCFMT=1;360;E;B;F | ", answers[2]);
+				Assert.Equal("ACK, answer: ANS=TRACER | JOB=4711 | STATUS=0 | ", answers[3]);
+				CheckExport(run, 1, 19, 54, 40, 8);
 			}
 		}
 
