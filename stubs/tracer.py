@@ -2,8 +2,9 @@
 """Stand-in for the tracers and the Step One/Two blocker on the serial line (a device).
 
 It opens the device end of a serial line (here one end of a socat pty pair), computes a trace
-from its arguments (an ellipse of width A and height B in mm, radius 0 pointing up, going
-clockwise), sends it in the chosen protocol, answers the program and prints what came back.
+from its arguments (an ellipse of width A and height B in mm, radius 0 pointing right at 3
+o'clock, going counterclockwise), sends it in the chosen protocol, answers the program and
+prints what came back.
 
   tracer.py weco|ascii|binary|ftx|oma DEVICE [--job J] [--dbl MM] [--a MM] [--b MM]
   tracer.py blocker DEVICE --job J [--step 1|2] [--first LINE]
@@ -14,12 +15,12 @@ SOM, EOM, ESC, ACK, NAK, RSP, EOT = 22, 25, 27, 6, 21, 23, 4
 
 
 def radii(a, b, n):
-    """n radii of an ellipse A wide and B high, in mm, at even angles from the top, clockwise."""
+    """n radii of an ellipse A wide and B high, in mm, at even angles from 3 o'clock, counterclockwise."""
     ra, rb = a / 2.0, b / 2.0
     out = []
     for i in range(n):
         t = 2 * math.pi * i / n
-        out.append(1.0 / math.sqrt((math.sin(t) / ra) ** 2 + (math.cos(t) / rb) ** 2))
+        out.append(1.0 / math.sqrt((math.cos(t) / ra) ** 2 + (math.sin(t) / rb) ** 2))
     return out
 
 

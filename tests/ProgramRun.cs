@@ -156,7 +156,7 @@ namespace EnvoyWatch.Tests
 		public static double Ellipse(double a, double b, int k)
 		{
 			double t = 2 * Math.PI * (k - 128) / 512;
-			return 1 / Math.Sqrt(Math.Pow(Math.Sin(t) / (a / 2), 2) + Math.Pow(Math.Cos(t) / (b / 2), 2));
+			return 1 / Math.Sqrt(Math.Pow(Math.Cos(t) / (a / 2), 2) + Math.Pow(Math.Sin(t) / (b / 2), 2));
 		}
 
 		public void Dispose()
