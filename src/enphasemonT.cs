@@ -33,6 +33,14 @@ namespace EnvoyWatch
 			myForm = f;
 			hash = new Hashtable();
 			ReSizingDataGridHash = new Hashtable();
+			// DefaultLoad records the sizes at the form's first Load, after Mono has scaled the
+			// form for its font; Mono raises Load again on every handle re-creation.
+			f.Load += new EventHandler(FirstLoad);
+		}
+
+		void FirstLoad(object sender, EventArgs e)
+		{
+			((Form)myForm).Load -= new EventHandler(FirstLoad);
 			DefaultLoad();
 		}
 

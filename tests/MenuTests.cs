@@ -36,6 +36,7 @@ namespace EnvoyWatch.Tests
 			{
 				bool emptyboxsaves = true, textboxsaves = true, fullsaves = false;
 				string error = "";
+				string[] outside = null;
 				// With no displaycalib.xml yet, the dialog first tells so in a message box.
 				ProgramRun.OnDialog("MessageBoxForm", m =>
 				{
@@ -43,6 +44,8 @@ namespace EnvoyWatch.Tests
 					ProgramRun.OnDialog("DisplayCalibration", f =>
 					{
 						TextBox[] boxes = new[] { "tb_Horiz100", "tb_Horiz200", "tb_Vert100", "tb_Vert200" }.Select(n => (TextBox)f.Controls.Find(n, true)[0]).ToArray();
+						// What the user works with lies inside the dialog.
+						outside = boxes.Concat<Control>(new[] { ProgramRun.Button(f, "Save"), ProgramRun.Button(f, "Abort") }).Where(c => !f.ClientRectangle.Contains(f.RectangleToClient(c.Parent.RectangleToScreen(c.Bounds)))).Select(c => c.Name).ToArray();
 						boxes[0].Text = "";
 						emptyboxsaves = ProgramRun.Button(f, "Save").Enabled;
 						boxes[1].Text = "abc";
@@ -57,6 +60,7 @@ namespace EnvoyWatch.Tests
 					});
 				});
 				run.Click("Display Config");
+				Assert.Empty(outside);
 				Assert.False(emptyboxsaves);
 				Assert.False(textboxsaves);
 				Assert.Equal("Please enter a value", error);
