@@ -38,15 +38,15 @@ namespace EnvoyWatch
 			f.Load += new EventHandler(FirstLoad);
 		}
 
-		void FirstLoad(object sender, EventArgs e)
-		{
-			((Form)myForm).Load -= new EventHandler(FirstLoad);
-			DefaultLoad();
-		}
-
 		public ReSizer(Form f, ToolTip tt) : this(f)
 		{
 			FixToolTips(f, tt);
+		}
+
+		void FirstLoad(object sender, EventArgs e)
+		{
+			((Form)sender).Load -= new EventHandler(FirstLoad);
+			DefaultLoad();
 		}
 
 		void FixEnterKey(object sender, KeyEventArgs e)

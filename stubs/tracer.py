@@ -58,7 +58,7 @@ def hundredths(r):
 
 def weco(line, args):
     r = hundredths(radii(args.a, args.b, 512))
-    xy = [(v * math.sin(2 * math.pi * i / 512), v * math.cos(2 * math.pi * i / 512)) for i, v in enumerate(r)]
+    xy = [(v * math.cos(2 * math.pi * i / 512), v * math.sin(2 * math.pi * i / 512)) for i, v in enumerate(r)]
     circ = int(round(sum(math.dist(xy[i], xy[i - 1]) for i in range(512))))
     body = struct.pack("<hhh511h", int(round(args.dbl * 100)), circ, r[0], *r[1:])
     packet = bytearray([SOM])
