@@ -50,6 +50,12 @@ namespace EnvoyWatch
         private bool vstatus = false;
         private CommBase.CommBaseSettings port;
         private System.Threading.Thread trd;
+        /// <summary>
+        /// Runs the reader threads' list lines and redraws on the form's thread. Unlike the form's
+        /// own Invoke, it does not depend on the form's handle, which a ShowInTaskbar change
+        /// recreates.
+        /// </summary>
+        private WindowsFormsSynchronizationContext uicontext = new WindowsFormsSynchronizationContext();
         private System.Windows.Forms.MenuItem mi_WECO;
         private System.Windows.Forms.MenuItem mi_OptronicsASCII;
         private System.Windows.Forms.MenuItem mi_OptronicsBinary;
@@ -422,8 +428,7 @@ namespace EnvoyWatch
                                         // right after LV.pt is set and before the redraw.
                                         LV.Rotate(256, false, false);
                                         LV.dbl = dbl;
-                                        LV.Invalidate();
-                                        LV.Update();
+                                        uicontext.Send(delegate { LV.Invalidate(); LV.Update(); }, null);
                                         // Gets the raw hundredths in points, not the scaled w, so
                                         // the export file keeps whole numbers.
                                         WriteOutShape(LV.dbl, points);
@@ -571,8 +576,7 @@ namespace EnvoyWatch
                                         LV.pt = wt3;
                                         LV.Rotate(256, false, false);
                                         LV.dbl = double.Parse(dblstr) / 100.0;
-                                        LV.Invalidate();
-                                        LV.Update();
+                                        uicontext.Send(delegate { LV.Invalidate(); LV.Update(); }, null);
 										// Puts the exported values back into hundredths, since wt3
 										// was divided by 100 when it was received.
 										for(i=0;i<512;i++)
@@ -700,8 +704,7 @@ namespace EnvoyWatch
                                             LV.pt = wt3;
                                             LV.Rotate(256, false, false);
                                             LV.dbl = double.Parse(dblstr) / 100.0;
-                                            LV.Invalidate();
-                                            LV.Update();
+                                            uicontext.Send(delegate { LV.Invalidate(); LV.Update(); }, null);
                                             for(i=0;i<512;i++)
                                                 ptsz2[i]=wt3[i]*100.0;
                                             WriteOutShape(LV.dbl, ptsz2);
@@ -823,8 +826,7 @@ namespace EnvoyWatch
                                             // Assumes a DBL line came before the shape. If dbl is
                                             // still empty, double.Parse throws.
                                             LV.dbl = double.Parse(dbl) / 100.0;
-                                            LV.Invalidate();
-                                            LV.Update();
+                                            uicontext.Send(delegate { LV.Invalidate(); LV.Update(); }, null);
                                             for(i=0;i<512;i++)
 											    ptsz2[i]=wt[i]*100.0;
                                             WriteOutShape(LV.dbl, ptsz2);
@@ -1509,8 +1511,7 @@ namespace EnvoyWatch
                                     // DBL is used as sent, not divided by 100, unlike the other
                                     // tracer formats.
                                     LV.dbl = double.Parse(dblstr);
-                                    LV.Invalidate();
-                                    LV.Update();
+                                    uicontext.Send(delegate { LV.Invalidate(); LV.Update(); }, null);
                                     // The shape is mirrored both ways after it is shown, so the
                                     // export uses a different orientation than the display, then
                                     // it is scaled back to hundredths.
@@ -1657,11 +1658,16 @@ namespace EnvoyWatch
 
         private void AddToList(string s)
         {
-            lb_Status.Items.Insert(0,System.DateTime.Now.Hour.ToString("00")+":"+System.DateTime.Now.Minute.ToString("00")+":"+System.DateTime.Now.Second.ToString("00")+" "+s);
-            // Keeps the newest 500 lines. Lines are added at the top, so the oldest is removed
-            // from the bottom.
-            if (lb_Status.Items.Count > 500)
-                lb_Status.Items.RemoveAt(lb_Status.Items.Count - 1);
+            // The readers call this from their own threads; the line is added on the form's
+            // thread, and the reader waits until it is there.
+            uicontext.Send(delegate
+            {
+                lb_Status.Items.Insert(0,System.DateTime.Now.Hour.ToString("00")+":"+System.DateTime.Now.Minute.ToString("00")+":"+System.DateTime.Now.Second.ToString("00")+" "+s);
+                // Keeps the newest 500 lines. Lines are added at the top, so the oldest is removed
+                // from the bottom.
+                if (lb_Status.Items.Count > 500)
+                    lb_Status.Items.RemoveAt(lb_Status.Items.Count - 1);
+            }, null);
         }
         public static byte[] RawSerialize(object anything)
         {

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace EnvoyWatch.Tests
@@ -30,8 +32,16 @@ namespace EnvoyWatch.Tests
 			{
 				run.Click("Weco Trace I/II");
 				run.WaitFor("Ready...", 2);
+				// With the window shown, the reader's status lines and shape are drawn on the
+				// form's thread only.
+				run.ClickIcon();
+				Thread ui = Thread.CurrentThread;
+				bool elsewhere = false;
+				run.Get<LensViewSimple>("LV").Paint += (s, e) => elsewhere |= Thread.CurrentThread != ui;
+				run.Get<ListBox>("lb_Status").Invalidated += (s, e) => elsewhere |= Thread.CurrentThread != ui;
 				Assert.Equal("got 06 17 19\n", run.RunDevice("weco DEV --dbl 18 --a 50 --b 40"));
 				CheckExport(run, 1, 18, 50, 40, 0.51);
+				Assert.False(elsewhere);
 				// A packet that runs past the struct's size with no EOM is dropped; the next one
 				// comes through.
 				Assert.Equal("got 06 17 19\n", run.RunDevice("weco DEV --dbl 17.5 --a 46 --b 30 --overrun"));
