@@ -631,9 +631,8 @@ namespace EnvoyWatch
                         {
                             chin = (char)cb.GetChar();
                             // A CR only ends a header line while the shape is not yet being read.
-                            // In state 2 the CR is tested first, so a CR byte inside a binary word
-                            // still ends the line and is never stored as data.
-                            if (chin == (char)CommBase.ASCII.CR)
+                            // In state 2 a CR byte is part of a binary word and is stored as data.
+                            if (chin == (char)CommBase.ASCII.CR && job != 2)
                             {
                                 if (System.DateTime.Now > duetime)
                                     job=0;

@@ -82,9 +82,6 @@ def optronics(line, args, binary):
     line.send("%s\rD%d\r" % (args.job, round(args.dbl * 100)))
     if binary:
         for v in values:
-            # A CR byte inside a value would end the line at the program.
-            while 13 in struct.pack("<H", v):
-                v += 1
             line.send(struct.pack("<H", v))
     else:
         line.send("".join("%d\r" % v for v in values))

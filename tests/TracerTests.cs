@@ -52,7 +52,8 @@ namespace EnvoyWatch.Tests
 
 		[Theory]
 		[InlineData("Optronics ASCII", "ascii", "01", 1234, 18, 52, 38)]
-		[InlineData("Optronics Binary", "binary", "02", 99, 16.5, 44, 33)]
+		// Radii from 33.28 mm on are words whose high byte is a CR.
+		[InlineData("Optronics Binary", "binary", "02", 99, 16.5, 70, 56)]
 		public void OptronicsTraceIsExportedAndOpened(string item, string mode, string start, int job, double dbl, double a, double b)
 		{
 			using (ProgramRun run = new ProgramRun().Start())
