@@ -495,6 +495,7 @@ namespace EnvoyWatch
                 if (cb.Open())
                 {
                     int job = 0, points = 0;
+                    double value;
                     char chin;
                     double[] wt3 = new double[512];
                     string cstr = "";
@@ -525,6 +526,10 @@ namespace EnvoyWatch
                                     AddToList("Receiving job " + cstr.ToString());
                                     duetime = System.DateTime.Now.AddSeconds(15);
                                 }
+                                // A DBL line that is empty or no number, or a shape line that is
+                                // no number, drops the job; the next line is a job number again.
+                                else if (job == 1 && (cstr.Length == 0 || !double.TryParse(cstr.Substring(1), out value)))
+                                    job = 0;
                                 else if (job == 1) // get points and dbl
                                 {
                                     job = 2;
@@ -534,12 +539,11 @@ namespace EnvoyWatch
                                     dblstr = cstr.Substring(1);
                                     AddToList("DBL "+(double.Parse(dblstr) / 100.0).ToString("F2"));
                                 }
-
+                                else if (job == 2 && !double.TryParse(cstr, out value))
+                                    job = 0;
                                 else if (job == 2) // get shape
                                 {
-                                    // The shape needs 400 values. A non-numeric line makes
-                                    // double.Parse throw, and only CommPortException is caught
-                                    // around this loop.
+                                    // The shape needs 400 values.
                                     wt3[points] = double.Parse(cstr) / 100.0;
                                     points++;
                                     if (points >= 400)
@@ -613,6 +617,7 @@ namespace EnvoyWatch
                 if (cb.Open())
                 {
                     int job = 0, points = 0;
+                    double value;
                     int wordstate = 0;
                     char chin;
                     System.DateTime duetime = System.DateTime.Now.AddSeconds(15);
@@ -642,6 +647,9 @@ namespace EnvoyWatch
                                     AddToList("Receiving job "+cstr.ToString());
                                     duetime = System.DateTime.Now.AddSeconds(15);
                                 }
+                                // A DBL line that is empty or no number drops the job.
+                                else if (job == 1 && (cstr.Length == 0 || !double.TryParse(cstr.Substring(1), out value)))
+                                    job = 0;
                                 else if (job == 1) // get points and dbl
                                 {
                                     job = 2;
@@ -789,15 +797,17 @@ namespace EnvoyWatch
 									x = 0.0;
 									// TryParse is used to skip anything that is not a number. A
 									// value that parses as 0 is dropped as well, so a real zero
-									// radius is never stored.
-									double.TryParse( cstr, NumberStyles.Float , NumberFormatInfo.CurrentInfo, out x);
+									// radius is never stored. The tracer writes a decimal point
+									// whatever the culture.
+									double.TryParse( cstr, NumberStyles.Float , NumberFormatInfo.InvariantInfo, out x);
 									if (x != 0.0)
 									{
-                                        // Parses again with the current culture. TryParse used the
-                                        // same culture info, so the two agree.
-                                        wt[points] = double.Parse(cstr);
+                                        wt[points] = x;
                                         points++;
-                                        if (points >= 400)
+                                        // A DBL that is missing or no number drops the shape.
+                                        if (points >= 400 && !double.TryParse(dbl, out x))
+                                            points = 0;
+                                        else if (points >= 400)
                                         {
                                             double[] ptsz, ptsz2;
                                             int i,j;
@@ -822,8 +832,6 @@ namespace EnvoyWatch
                                                 wt[i]=ptsz2[i];
                                             LV.pt = wt;
                                             LV.Rotate(256, false, false);
-                                            // Assumes a DBL line came before the shape. If dbl is
-                                            // still empty, double.Parse throws.
                                             LV.dbl = double.Parse(dbl) / 100.0;
                                             uicontext.Send(delegate { LV.Invalidate(); LV.Update(); }, null);
                                             for(i=0;i<512;i++)
@@ -1360,10 +1368,9 @@ namespace EnvoyWatch
                             else if (s.IndexOf("ANS=INI") != -1)
                             {
                                 string model = GetOMALine(s, "DEF");
-                                // Hashtable.Add throws on a repeated key. jobno only goes up after
-                                // a successful reply, so a failed send followed by a new ANS=INI
-                                // throws here.
-                                DEFlist.Add(jobno,model);
+                                // jobno only goes up after a successful reply, so after a failed
+                                // send a new ANS=INI replaces the entries for the same jobno.
+                                DEFlist[jobno] = model;
                                 int pos = -1;
                                 bool devtypefound = false;
                                 string tracfmt;
@@ -1375,14 +1382,14 @@ namespace EnvoyWatch
                                     // empty string.
                                     tracfmt = GetOMALine(s, "TRCFMT", pos, out pos);
                                     if (pos != -1 &&
-                                        tracfmt[0] == '1')
+                                        tracfmt.StartsWith("1"))
                                         devtypefound = true;
                                 } while (!devtypefound && pos != -1);
                                 if (!devtypefound)
                                     AddToList("Can't find compatible point sizes");
                                 else
                                     AddToList("TRCFMT="+tracfmt);
-                                TRClist.Add(jobno,tracfmt);
+                                TRClist[jobno] = tracfmt;
                                 string dos = "";
                                 pos = -2;
                                 string dold;
@@ -1398,7 +1405,7 @@ namespace EnvoyWatch
                                             dos = dold;
                                 } while (pos != -1);
                                 AddToList("D="+dos);
-                                Modelist.Add(jobno,dos);
+                                Modelist[jobno] = dos;
                                 cb.SendBlocked(ASCIIEncoding.ASCII.GetString(new byte[] { (byte)ACK }, 0, 1));
                                 if (SendOMAPacket(cb, "ANS=INI" + cr + lf + "STATUS=0" + cr + lf + "DEF=" + model +";"+jobno+ cr + lf +"TRCFMT="+tracfmt+ cr + lf))
                                 {
@@ -1424,7 +1431,7 @@ namespace EnvoyWatch
                                     pos++;
                                     tracfmt = GetOMALine(s, "TRCFMT", pos, out pos);
                                     if (pos != -1 &&
-                                        tracfmt[0] == '1')
+                                        tracfmt.StartsWith("1"))
                                         devtypefound = true;
                                 } while (!devtypefound && pos != -1);
                                 if (devtypefound)
@@ -1444,11 +1451,12 @@ namespace EnvoyWatch
                                 string dovlues = GetOMALine(s, "DO");
                                 int pos = 0;
 
-                                // The R= lines are looked for after the first TRCFMT=1; block. If
-                                // that text is missing, pos is -1, IndexOf starts at -1 and
-                                // throws.
+                                // The R= lines are looked for after the first TRCFMT=1; block.
+                                // Without that block no shape is read, and the answer still goes
+                                // out.
                                 pos = s.IndexOf("TRCFMT=1;");
-                                pos = s.IndexOf(cr.ToString() + "R=", pos);
+                                if (pos != -1)
+                                    pos = s.IndexOf(cr.ToString() + "R=", pos);
                                 if (pos != -1)
                                 {
                                     string rvlues = "";
@@ -1476,9 +1484,9 @@ namespace EnvoyWatch
                                     int points = 0;
                                     string rvlues2 = "";
                                     double[] wt2 = new double[1024];
-                                    // Values are in hundredths. Zeros and one-character entries
-                                    // are skipped, and at most 1024 points are kept. Every entry
-                                    // must end with ";" to be read.
+                                    // Values are in hundredths. Zeros, entries that are no number
+                                    // and one-character entries are skipped, and at most 1024
+                                    // points are kept. Every entry must end with ";" to be read.
                                     for (i = 0; i < rvlues.Length && points < wt2.Length; )
                                     {
                                         if ((pos = rvlues.IndexOf(";",i)) == -1)
@@ -1487,7 +1495,9 @@ namespace EnvoyWatch
                                         i=pos+1;
                                         if (iline.Length > 1)
                                         {
-                                            double dval = double.Parse(iline)/100.0;
+                                            double dval = 0.0;
+                                            double.TryParse(iline, out dval);
+                                            dval = dval/100.0;
                                             if (dval != 0.0)
                                             {
                                                 wt2[points] = dval;
@@ -1508,8 +1518,11 @@ namespace EnvoyWatch
                                     LV.Rotate(128, false, false);
                                     string dblstr=GetOMALine(s, "DBL");
                                     // DBL is used as sent, not divided by 100, unlike the other
-                                    // tracer formats.
-                                    LV.dbl = double.Parse(dblstr);
+                                    // tracer formats. It is written with a decimal point whatever
+                                    // the culture; a DBL that is missing or no number is 0.
+                                    double dblval = 0.0;
+                                    double.TryParse(dblstr, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out dblval);
+                                    LV.dbl = dblval;
                                     uicontext.Send(delegate { LV.Invalidate(); LV.Update(); }, null);
                                     // The shape is mirrored both ways after it is shown, so the
                                     // export uses a different orientation than the display, then
@@ -1644,10 +1657,15 @@ namespace EnvoyWatch
                 cmdline = Common.LoadRegKey_LocalMachine(@"Software\ElbeTra\elens", "Run", "");
                 if (cmdline.IndexOf("/NEW") != -1)
                     cmdline = cmdline.Replace("/NEW", "/TRACING");
+                // With no Run value there is no lens program to start.
+                if (cmdline.Length == 0)
+                    return;
                 AddToList("Launching e.lens");
                 Process p = new Process();
-                // The Run value must contain a space, since the program is whatever comes before
-                // the first space. Arguments keep that leading space.
+                // The program is whatever comes before the first space, and the arguments keep
+                // that leading space. A value with no space is the program alone.
+                if (cmdline.IndexOf(" ") == -1)
+                    cmdline += " ";
                 p.StartInfo.FileName = cmdline.Substring(0, cmdline.IndexOf(" "));
                 p.StartInfo.Arguments = cmdline.Substring(cmdline.IndexOf(" "));
                 p.Start();

@@ -79,6 +79,9 @@ def optronics(line, args, binary):
     start = line.read(1)
     print("got", start.hex())
     values = hundredths(radii(args.a, args.b, 400))
+    if args.garbled:
+        # First a job whose DBL line is empty and, in ASCII, one with a shape line that is no number.
+        line.send("7\r\r" + ("" if binary else "8\rD1800\rX\r"))
     line.send("%s\rD%d\r" % (args.job, round(args.dbl * 100)))
     if binary:
         for v in values:
@@ -90,6 +93,9 @@ def optronics(line, args, binary):
 
 def ftx(line, args):
     lines = ["JOB %s" % args.job, "DBL %d" % round(args.dbl * 100)]
+    if args.garbled:
+        # First a job whose DBL line is empty.
+        lines = ["JOB 7", "DBL "] + ["%.2f" % x for x in radii(args.a, args.b, 400)] + lines
     for i, x in enumerate(radii(args.a, args.b, 400)):
         if args.stray and i == 200:
             lines.append("STRAY LINE")
@@ -98,9 +104,13 @@ def ftx(line, args):
     print("sent %d lines" % len(lines))
 
 
+def oma_send(line, text):
+    line.send(b"\x1c" + text.replace("\n", "\r\n").encode("ascii") + b"\x1e\x1d")
+
+
 def oma_exchange(line, text):
     """Sends one packet, waits for the program's ACK and its answer, ACKs that and prints it."""
-    line.send(b"\x1c" + text.replace("\n", "\r\n").encode("ascii") + b"\x1e\x1d")
+    oma_send(line, text)
     ack = line.read(1)
     if ack[0] != ACK:
         sys.exit("tracer: no ACK, got %r" % ack)
@@ -113,11 +123,24 @@ def oma(line, args):
     r = hundredths(radii(args.a, args.b, args.points))
     if args.zero:
         r.insert(args.points // 2, 0)
-    rlines = "".join("R=" + ";".join(str(v) for v in r[i:i + 10]) + "\n" for i in range(0, len(r), 10))
+    entries = [str(v) for v in r]
+    if args.garbled:
+        entries.insert(10, "1x")
+    rlines = "".join("R=" + ";".join(entries[i:i + 10]) + "\n" for i in range(0, len(entries), 10))
+    fmt = "%d;%d;E;B;F" % (args.format, args.points)
+    ini = "ANS=INI\nDEF=VEN;TRACER;1\nTRCFMT=%s\nD=DBL\nD=R\n" % fmt
     oma_exchange(line, "REQ=INI\n")
-    oma_exchange(line, "ANS=INI\nDEF=VEN;TRACER;1\nTRCFMT=1;%d;E;B;F\nD=DBL\nD=R\n" % args.points)
-    oma_exchange(line, "REQ=TRACER\nJOB=%s\nTRCFMT=1;%d;E;B;F\n" % (args.job, args.points))
-    oma_exchange(line, "ANS=TRACER\nJOB=%s\nDBL=%.2f\nTRCFMT=1;%d;E;B;F\n%s" % (args.job, args.dbl, args.points, rlines))
+    if args.refuse:
+        # Refuses the answer to the first ANS=INI; the program gives up after the fifth NAK.
+        oma_send(line, ini)
+        line.read(1)
+        for i in range(5):
+            line.read_until(b"\x1d")
+            line.send(bytes([NAK]))
+    oma_exchange(line, ini)
+    oma_exchange(line, "REQ=TRACER\nJOB=%s\nTRCFMT=%s\n" % (args.job, fmt))
+    dbl = "" if args.garbled else "%.2f" % args.dbl
+    oma_exchange(line, "ANS=TRACER\nJOB=%s\nDBL=%s\nTRCFMT=%s\n%s" % (args.job, dbl, fmt, rlines))
 
 
 def blocker(line, args):
@@ -148,6 +171,9 @@ def main():
     p.add_argument("--b", type=float, default=40.0)
     p.add_argument("--points", type=int, default=400, help="oma: number of R values")
     p.add_argument("--zero", action="store_true", help="oma: put an R value of 0 among them")
+    p.add_argument("--format", type=int, default=1, help="oma: trace format in the TRCFMT lines")
+    p.add_argument("--refuse", action="store_true", help="oma: NAK the answer to the first ANS=INI")
+    p.add_argument("--garbled", action="store_true", help="ascii, binary, ftx: first a job with an empty DBL line; oma: an empty DBL and an R value that is no number")
     p.add_argument("--stray", action="store_true", help="ftx: put a text line among the values")
     p.add_argument("--overrun", action="store_true", help="weco: first a packet too long, with no EOM")
     p.add_argument("--step", type=int, default=1, help="blocker: 1 or 2")

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -32,8 +33,10 @@ namespace EnvoyWatch.Tests
 			Application.ThreadException += (s, e) => { if (!(e.Exception is ObjectDisposedException)) unexpected = e.Exception; };
 		}
 
-		public ProgramRun()
+		/// <summary>Culture, when given, is the one the program's threads run in.</summary>
+		public ProgramRun(string culture = null)
 		{
+			CultureInfo.DefaultThreadCurrentCulture = culture == null ? null : new CultureInfo(culture);
 			Directory.CreateDirectory(Dir);
 			Environment.CurrentDirectory = Dir;
 			Device = Path.Combine(Dir, "device");
@@ -166,6 +169,7 @@ namespace EnvoyWatch.Tests
 			if (!socat.HasExited)
 				socat.Kill();
 			Environment.CurrentDirectory = Path.GetTempPath();
+			CultureInfo.DefaultThreadCurrentCulture = null;
 			Exception e = unexpected;
 			unexpected = null;
 			Assert.True(e == null, e == null ? "" : e.ToString());

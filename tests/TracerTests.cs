@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 
 namespace EnvoyWatch.Tests
@@ -60,7 +61,9 @@ namespace EnvoyWatch.Tests
 			{
 				run.Click(item);
 				run.WaitFor("Ready...", 2);
-				Assert.Equal("got " + start + "\nsent 400 values\n", run.RunDevice(mode + " DEV --job " + job + " --dbl " + dbl + " --a " + a + " --b " + b));
+				// The job before, with an empty DBL line (and in ASCII a shape line that is no
+				// number), is dropped.
+				Assert.Equal("got " + start + "\nsent 400 values\n", run.RunDevice(mode + " DEV --garbled --job " + job + " --dbl " + dbl + " --a " + a + " --b " + b));
 				CheckExport(run, 1, dbl, a, b, 8);
 				Assert.Contains("Receiving job " + job, run.Status);
 			}
@@ -69,15 +72,24 @@ namespace EnvoyWatch.Tests
 		[Fact]
 		public void FtxTraceIsExportedAndAStrayLineIsSkipped()
 		{
-			using (ProgramRun run = new ProgramRun().Start())
+			// The radii come with a decimal point, also where the culture writes a comma.
+			using (ProgramRun run = new ProgramRun("de-DE").Start())
 			{
 				run.Click("Gerber FTX");
 				run.WaitFor("Ready...", 2);
-				run.RunDevice("ftx DEV --job 77 --dbl 17 --a 48 --b 36");
+				// The job before, with an empty DBL line, is dropped.
+				run.RunDevice("ftx DEV --garbled --job 77 --dbl 17 --a 48 --b 36");
 				CheckExport(run, 1, 17, 48, 36, 8);
 				string first = File.ReadAllText("envoywch.tmp");
+				// With no Run value the trace is written and nothing is started.
+				RegistryKey rk = Registry.LocalMachine.CreateSubKey(@"Software\ElbeTra\elens");
+				rk.DeleteValue("Run");
+				run.RunDevice("ftx DEV --job 78 --dbl 17 --a 44 --b 36");
+				run.WaitFor("Writing export file", 2);
+				// A Run value with no space is the lens program alone.
+				rk.SetValue("Run", ProgramRun.Stubs + "/elens");
 				run.RunDevice("ftx DEV --job 77 --dbl 17 --a 48 --b 36 --stray");
-				run.Lens(2);
+				Assert.StartsWith("args: tracefile:", run.Lens(2)[1]);
 				Assert.Equal(first, File.ReadAllText("envoywch.tmp"));
 			}
 		}
@@ -85,14 +97,23 @@ namespace EnvoyWatch.Tests
 		[Fact]
 		public void OmaExchangeIsAnsweredAndItsTraceExported()
 		{
-			using (ProgramRun run = new ProgramRun().Start())
+			// DBL comes with a decimal point, also where the culture writes a comma.
+			using (ProgramRun run = new ProgramRun("de-DE").Start())
 			{
-				string[] answers = run.RunDevice("oma DEV --job 4711 --dbl 19 --a 54 --b 40 --points 360 --zero").Split('\n');
+				// The device refuses the answer to its first ANS=INI and sends it again.
+				string[] answers = run.RunDevice("oma DEV --refuse --job 4711 --dbl 19 --a 54 --b 40 --points 360 --zero").Split('\n');
 				Assert.Equal("ACK, answer: ANS=INI | STATUS=0 | ", answers[0]);
 				Assert.Equal("ACK, answer: ANS=INI | STATUS=0 | DEF=VEN;TRACER;1;0 | TRCFMT=1;360;E;B;F | ", answers[1]);
 				Assert.Equal("ACK, answer: ANS=TRACER | JOB=4711 | STATUS=0 | TRCFMT=1;360;E;B;F | ", answers[2]);
 				Assert.Equal("ACK, answer: ANS=TRACER | JOB=4711 | STATUS=0 | ", answers[3]);
 				CheckExport(run, 1, 19, 54, 40, 8);
+				// An R value that is no number is skipped, and a missing DBL is 0.
+				run.RunDevice("oma DEV --garbled --job 4712 --a 50 --b 44 --points 360");
+				CheckExport(run, 2, 0, 50, 44, 8);
+				// A trace in no format the program reads is answered and not exported.
+				answers = run.RunDevice("oma DEV --format 2 --job 4713 --points 360").Split('\n');
+				Assert.Equal("ACK, answer: ANS=TRACER | JOB=4713 | STATUS=0 | ", answers[3]);
+				Assert.Equal(2, run.Lens(2).Length);
 			}
 		}
 
