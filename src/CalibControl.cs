@@ -70,6 +70,8 @@ namespace EnvoyWatch
 				regions = gfx.MeasureCharacterRanges(text,font, rect,
 					format);
 				rect = regions[0].GetBounds(gfx);
+				regions[0].Dispose();
+				format.Dispose();
 		
 				gfx.Dispose();
 		

@@ -50,11 +50,11 @@ namespace EnvoyWatch
         }
 
         /// <summary>
-        /// The hash comes from object identity, not from Value.
+        /// The hash comes from Value, as equality does.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return val == null ? 0 : val.GetHashCode();
         }   
     }
 }

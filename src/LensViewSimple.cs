@@ -453,21 +453,21 @@ namespace EnvoyWatch
                     //Check for diameter value
                     ind = line.IndexOf("DBL ");
                     // "DBL " may appear anywhere in a line, and its value runs to the next space
-                    // or line end. It is parsed with the current culture; a bad value throws,
-                    // ending the method with pt unchanged.
+                    // or line end. The data is written with a decimal point whatever the
+                    // culture; a bad value throws, ending the method with pt unchanged.
                     if (ind != -1)
                     {
                         number = line.Substring(ind + "DBL ".Length);
                         if (number.IndexOf(" ") != -1)
-                            dbl = double.Parse(number.Substring(0, number.IndexOf(" ")));
+                            dbl = double.Parse(number.Substring(0, number.IndexOf(" ")), System.Globalization.NumberFormatInfo.InvariantInfo);
                         else
-                            dbl = double.Parse(number);
+                            dbl = double.Parse(number, System.Globalization.NumberFormatInfo.InvariantInfo);
                     }
                     //Look for numbers
                     dd = -1;
                     double.TryParse(line,
                         System.Globalization.NumberStyles.Float,
-                        System.Globalization.NumberFormatInfo.CurrentInfo, out dd);
+                        System.Globalization.NumberFormatInfo.InvariantInfo, out dd);
                     if (dd > 5)
                     {
                         ++count;
@@ -486,7 +486,7 @@ namespace EnvoyWatch
                     double pt = -1;
                     double.TryParse(line,
                         System.Globalization.NumberStyles.Float,
-                        System.Globalization.NumberFormatInfo.CurrentInfo, out pt);
+                        System.Globalization.NumberFormatInfo.InvariantInfo, out pt);
                     // Values above 100 are taken as hundredths, so 3002 becomes 30.02.
                     if (pt > 100) pt = pt / 100.0;
                     points[x2] = pt;

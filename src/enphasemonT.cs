@@ -281,9 +281,13 @@ namespace EnvoyWatch
 								tw -= dg.TableStyles[idx2].GridColumnStyles[j].Width;
 								idx++;
 							}
-							// Compensate for round off errors, etc.
+							// Compensate for round off errors, etc. The last column's stored
+							// width is skipped too, so idx starts the next table style.
 							if (j < dg.TableStyles[idx2].GridColumnStyles.Count)
+							{
 								dg.TableStyles[idx2].GridColumnStyles[j].Width = tw;
+								idx++;
+							}
 						}
 					}
 				}
@@ -475,30 +479,37 @@ namespace EnvoyWatch
 			if (Environment.OSVersion.Version.Major > 5 || (Environment.OSVersion.Version.Major > 4 && Environment.OSVersion.Version.Minor > 0))
 				if (!File.Exists(System.Windows.Forms.Application.ExecutablePath + ".manifest"))
 				{
-					StreamWriter oStreamWriter = File.CreateText(System.Windows.Forms.Application.ExecutablePath + ".manifest");
-					oStreamWriter.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>");
-					oStreamWriter.WriteLine("<assembly xmlns=\"urn:schemas-microsoft-com:asm.v1\" manifestVersion=\"1.0\">");
-					oStreamWriter.WriteLine("<assemblyIdentity");
-					oStreamWriter.WriteLine("version=\"" + System.Windows.Forms.Application.ProductVersion + "\"");
-					oStreamWriter.WriteLine("processorArchitecture=\"X86\"");
-					oStreamWriter.WriteLine("name=\"" + defaultprogramname + "\"");
-					oStreamWriter.WriteLine("type=\"win32\"");
-					oStreamWriter.WriteLine("/>");
-					oStreamWriter.WriteLine("<description>.NET control deployment tool</description>");
-					oStreamWriter.WriteLine("<dependency>");
-					oStreamWriter.WriteLine("<dependentAssembly>");
-					oStreamWriter.WriteLine("<assemblyIdentity");
-					oStreamWriter.WriteLine("type=\"win32\"");
-					oStreamWriter.WriteLine("name=\"Microsoft.Windows.Common-Controls\"");
-					oStreamWriter.WriteLine("version=\"6.0.0.0\"");
-					oStreamWriter.WriteLine("processorArchitecture=\"X86\"");
-					oStreamWriter.WriteLine("publicKeyToken=\"6595b64144ccf1df\"");
-					oStreamWriter.WriteLine("language=\"*\"");
-					oStreamWriter.WriteLine("/>");
-					oStreamWriter.WriteLine("</dependentAssembly>");
-					oStreamWriter.WriteLine("</dependency>");
-					oStreamWriter.WriteLine("</assembly>");
-					oStreamWriter.Close();
+					// A folder the user cannot write to leaves the program without a manifest.
+					try
+					{
+						StreamWriter oStreamWriter = File.CreateText(System.Windows.Forms.Application.ExecutablePath + ".manifest");
+						oStreamWriter.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>");
+						oStreamWriter.WriteLine("<assembly xmlns=\"urn:schemas-microsoft-com:asm.v1\" manifestVersion=\"1.0\">");
+						oStreamWriter.WriteLine("<assemblyIdentity");
+						oStreamWriter.WriteLine("version=\"" + System.Windows.Forms.Application.ProductVersion + "\"");
+						oStreamWriter.WriteLine("processorArchitecture=\"X86\"");
+						oStreamWriter.WriteLine("name=\"" + defaultprogramname + "\"");
+						oStreamWriter.WriteLine("type=\"win32\"");
+						oStreamWriter.WriteLine("/>");
+						oStreamWriter.WriteLine("<description>.NET control deployment tool</description>");
+						oStreamWriter.WriteLine("<dependency>");
+						oStreamWriter.WriteLine("<dependentAssembly>");
+						oStreamWriter.WriteLine("<assemblyIdentity");
+						oStreamWriter.WriteLine("type=\"win32\"");
+						oStreamWriter.WriteLine("name=\"Microsoft.Windows.Common-Controls\"");
+						oStreamWriter.WriteLine("version=\"6.0.0.0\"");
+						oStreamWriter.WriteLine("processorArchitecture=\"X86\"");
+						oStreamWriter.WriteLine("publicKeyToken=\"6595b64144ccf1df\"");
+						oStreamWriter.WriteLine("language=\"*\"");
+						oStreamWriter.WriteLine("/>");
+						oStreamWriter.WriteLine("</dependentAssembly>");
+						oStreamWriter.WriteLine("</dependency>");
+						oStreamWriter.WriteLine("</assembly>");
+						oStreamWriter.Close();
+					}
+					catch (UnauthorizedAccessException)
+					{
+					}
 				}
             if (FRM.GetType().ToString() != "JobSlip.ButtonBar" && FRM.GetType().ToString() != "JobSlip.StartPage")
 			{
@@ -547,7 +558,7 @@ namespace EnvoyWatch
 		{
 			Control c = (Control)(sender);
 			if (c.Enabled)
-				if (SystemColors.WindowText == Color.White || SystemColors.WindowText == Color.LightYellow)
+				if (SystemColors.WindowText.ToArgb() == Color.White.ToArgb() || SystemColors.WindowText.ToArgb() == Color.LightYellow.ToArgb())
 				{
 					c.BackColor = SystemColors.WindowText;
 					c.ForeColor = SystemColors.Window;
@@ -564,7 +575,7 @@ namespace EnvoyWatch
 			}
 			for (int i = 0; i < c.Controls.Count; i++)
 				if (c.Controls[i].Enabled)
-					if (SystemColors.WindowText == Color.White || SystemColors.WindowText == Color.LightYellow)
+					if (SystemColors.WindowText.ToArgb() == Color.White.ToArgb() || SystemColors.WindowText.ToArgb() == Color.LightYellow.ToArgb())
 					{
 						c.Controls[i].BackColor = SystemColors.WindowText;
 						c.Controls[i].ForeColor = SystemColors.Window;

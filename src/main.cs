@@ -160,11 +160,13 @@ namespace EnvoyWatch
 			// Both brushes span twice the half height, so each half only reaches the 50/50 blend
 			// at the middle and the two halves meet on the same colour.
 			e.Graphics.FillRectangle(br, 0, 0, c.Width, h) ;
+			br.Dispose();
 			br = new LinearGradientBrush(r, c.ForeColor, c.BackColor, LinearGradientMode.Vertical);
 			// The bottom half starts one row early to overlap the top. With height 41, h is 20,
 			// the top fills rows 0-19 and the bottom fills rows 19-40.
 			r = new Rectangle(0, h-1, c.Width, c.Height - h+1);
 			e.Graphics.FillRectangle(br, r);
+			br.Dispose();
                 
 		}
 
@@ -200,8 +202,11 @@ namespace EnvoyWatch
                 
 			for(int i = 0; i < num; i++)
 			{
-				// num 0 returns -1. For "a,b,c" and num 2 the result is 3.
+				// num 0 returns -1. For "a,b,c" and num 2 the result is 3. With fewer than num
+				// delimiters the result is -1.
 				pos = Name.IndexOf(c, pos +1);
+				if (pos == -1)
+					break;
 			}
 			return(pos);
 		}
@@ -216,10 +221,11 @@ namespace EnvoyWatch
 			try {
 				// The path is relative, so it resolves against the current working directory. Any
 				// failure, such as a missing file or bad XML, yields default settings.
-				StreamReader sr = new StreamReader("JobSlip_Printer_" + filename + ".xml");
-				XmlSerializer x =new XmlSerializer(mps.GetType());
-				mps = (MyPrinterSettings)x.Deserialize(sr);
-				sr.Close();
+				using (StreamReader sr = new StreamReader("JobSlip_Printer_" + filename + ".xml"))
+				{
+					XmlSerializer x =new XmlSerializer(mps.GetType());
+					mps = (MyPrinterSettings)x.Deserialize(sr);
+				}
 			} catch {
 				mps = new MyPrinterSettings();
 			}
@@ -267,6 +273,8 @@ namespace EnvoyWatch
 				arrRegion  = objGraphics.MeasureCharacterRanges(text, font, layoutRect, objStringFormat);
 
 				layoutRect = arrRegion[0].GetBounds(objGraphics);
+				arrRegion[0].Dispose();
+				objStringFormat.Dispose();
 				objGraphics.Dispose();
 				return (int)layoutRect.Width;
 			}
