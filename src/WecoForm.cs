@@ -1495,7 +1495,7 @@ namespace EnvoyWatch
                                         i=pos+1;
                                         if (iline.Length > 1)
                                         {
-                                            double dval = 0.0;
+                                            double dval;
                                             double.TryParse(iline, out dval);
                                             dval = dval/100.0;
                                             if (dval != 0.0)
@@ -1520,7 +1520,7 @@ namespace EnvoyWatch
                                     // DBL is used as sent, not divided by 100, unlike the other
                                     // tracer formats. It is written with a decimal point whatever
                                     // the culture; a DBL that is missing or no number is 0.
-                                    double dblval = 0.0;
+                                    double dblval;
                                     double.TryParse(dblstr, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out dblval);
                                     LV.dbl = dblval;
                                     uicontext.Send(delegate { LV.Invalidate(); LV.Update(); }, null);
