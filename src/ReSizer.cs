@@ -57,7 +57,7 @@ namespace EnvoyWatch
 
 		void FixSize()
 		{
-			Form1_Resize(null, null);
+			Form_Resize(null, null);
 		}
 
 		void DefaultLoad()
@@ -68,7 +68,7 @@ namespace EnvoyWatch
 			FixFlatStyle(myForm);
 			foreach (Control ctl in myForm.Controls)
 				AddStuff(myForm.ClientSize.Width, myForm.ClientSize.Height, ctl);
-			eh = new EventHandler(Form1_Resize);
+			eh = new EventHandler(Form_Resize);
 			myForm.SizeChanged += eh;
 			myForm.Invalidate();
 			myForm.Update();
@@ -118,7 +118,7 @@ namespace EnvoyWatch
 				TabControl tc = (TabControl)cl;
 				// Switching tabs re-runs the form resize, which returns early unless the form size
 				// changed.
-				tc.SelectedIndexChanged += new EventHandler(this.Form1_Resize);
+				tc.SelectedIndexChanged += new EventHandler(this.Form_Resize);
 			}
 			if (cl.GetType().ToString().IndexOf("CustDataGrid") != -1 || cl.GetType().ToString() == "System.Windows.Forms.CustDataGrid")
 			{
@@ -147,7 +147,7 @@ namespace EnvoyWatch
 				AddStuff(cl.ClientSize.Width, cl.ClientSize.Height, ctl);
 		}
 
-		public void Form1_Resize(object sender, EventArgs e)
+		public void Form_Resize(object sender, EventArgs e)
 		{
 			// Setting sizes below raises SizeChanged and SelectedIndexChanged again, which would
 			// re-enter here. The flag stops that, and an unchanged form size also returns early,
@@ -292,12 +292,12 @@ namespace EnvoyWatch
 					}
 				}
 				Point pp = new Point((int)(loc.getDefCX() * wf / 100) + xoffset, (int)(loc.getDefCY() * hf / 100) + yoffset);
-				int w22 = (int)(loc.getDefW() * wf / 100);
-				if (w22 <= 0) w22 = 1;
-				ctl.Width = w22;
-				int h22 = (int)(loc.getDefH() * hf / 100);
-				if (h22 <= 0) h22 = 1;
-				ctl.Height = h22;
+				int width = (int)(loc.getDefW() * wf / 100);
+				if (width <= 0) width = 1;
+				ctl.Width = width;
+				int height = (int)(loc.getDefH() * hf / 100);
+				if (height <= 0) height = 1;
+				ctl.Height = height;
 				ctl.Location = pp;
 				double fontSize;
 				// The font follows the smaller axis factor so text cannot outgrow a control that

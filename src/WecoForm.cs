@@ -1303,16 +1303,15 @@ namespace EnvoyWatch
         }
 
         /// <summary>
-        /// The names of these locals do not match their use. The packet is framed as 0x1C, then the
-        /// payload, then 0x1E and 0x1D. Here 0x1D is the byte GetOMAPacket treats as SOM and stops
-        /// on.
+        /// The packet is framed as CTL, then the payload, then EOM and SOM, with the byte values
+        /// GetOMAPacket gives those names; it stops reading on the SOM.
         /// </summary>
         public string MakeOMAPacket(string ins)
         {
-            char SOH = (char)(0x1E);
-            char EOT = (char)(0x1D);
-            char SOM = (char)(0x1C);
-            return SOM.ToString() + ins + SOH.ToString() + EOT.ToString();
+            char EOM = (char)(0x1E);
+            char SOM = (char)(0x1D);
+            char CTL = (char)WECO_CTL;
+            return CTL.ToString() + ins + EOM.ToString() + SOM.ToString();
         }
 
         private void ThreadTaskOMA()
@@ -1329,7 +1328,7 @@ namespace EnvoyWatch
                 byte ACK = (byte)0x06;
                 char cr = (char)(0x0D);
                 char lf = (char)(0x0A);
-                char eot = (char)(0x1E);
+                char eom = (char)(0x1E);
                 double[] wt = new double[512];
                 System.DateTime duetime;
                 AddToList(@"Opening port "+port.baudRate+" "+port.dataBits+" "+port.parity+" "+port.stopBits);
@@ -1342,7 +1341,7 @@ namespace EnvoyWatch
                     ACK = (byte)0x06;
                     cr = (char)(0x0D);
                     lf = (char)(0x0A);
-                    eot = (char)(0x1E);
+                    eom = (char)(0x1E);
                     wt = new double[512];
                     duetime = System.DateTime.Now.AddSeconds(15);
                     AddToList("Ready...");
@@ -1448,7 +1447,7 @@ namespace EnvoyWatch
                                 string pname = GetOMALine(s, "ANS");
                                 string jobname = GetOMALine(s, "JOB");
                                 AddToList("Receiving job "+jobname);
-                                string dovlues = GetOMALine(s, "DO");
+                                string dovalues = GetOMALine(s, "DO");
                                 int pos = 0;
 
                                 // The R= lines are looked for after the first TRCFMT=1; block.
@@ -1459,7 +1458,7 @@ namespace EnvoyWatch
                                     pos = s.IndexOf(cr.ToString() + "R=", pos);
                                 if (pos != -1)
                                 {
-                                    string rvlues = "";
+                                    string rvalues = "";
                                     bool goforit = true;
                                     int newpos;
                                     // Gathers the consecutive lines that start with R, each with
@@ -1469,29 +1468,29 @@ namespace EnvoyWatch
                                         (newpos=s.IndexOf(cr,pos+1)) != -1)
                                     {
                                         if (s[pos+1]=='R')
-                                            rvlues += s.Substring(pos+1,newpos-pos);
+                                            rvalues += s.Substring(pos+1,newpos-pos);
                                         else
                                             goforit = false;
                                         pos=newpos;
                                     }
-                                    rvlues = rvlues.Replace(((char)cr).ToString(), ";");
-                                    rvlues = rvlues.Replace("R=", "");
-                                    pos = rvlues.IndexOf(((char)eot).ToString());
+                                    rvalues = rvalues.Replace(((char)cr).ToString(), ";");
+                                    rvalues = rvalues.Replace("R=", "");
+                                    pos = rvalues.IndexOf(((char)eom).ToString());
                                     if (pos != -1)
-                                        rvlues = rvlues.Substring(0, pos);
+                                        rvalues = rvalues.Substring(0, pos);
                                     int i;
                                     string iline;
                                     int points = 0;
-                                    string rvlues2 = "";
+                                    string rvalues2 = "";
                                     double[] wt2 = new double[1024];
                                     // Values are in hundredths. Zeros, entries that are no number
                                     // and one-character entries are skipped, and at most 1024
                                     // points are kept. Every entry must end with ";" to be read.
-                                    for (i = 0; i < rvlues.Length && points < wt2.Length; )
+                                    for (i = 0; i < rvalues.Length && points < wt2.Length; )
                                     {
-                                        if ((pos = rvlues.IndexOf(";",i)) == -1)
+                                        if ((pos = rvalues.IndexOf(";",i)) == -1)
                                             break;
-                                        iline = rvlues.Substring(i,pos-i);
+                                        iline = rvalues.Substring(i,pos-i);
                                         i=pos+1;
                                         if (iline.Length > 1)
                                         {
@@ -1502,7 +1501,7 @@ namespace EnvoyWatch
                                             {
                                                 wt2[points] = dval;
                                                 points++;
-                                                rvlues2 += dval.ToString("N2")+"\r\n";
+                                                rvalues2 += dval.ToString("N2")+"\r\n";
                                             }
                                         }
                                     }

@@ -545,7 +545,7 @@ namespace EnvoyWatch
 		{
 			this.f = f;
 			this.dg = dg;
-			this.Tick+=new System.EventHandler(t_fuckme_Tick);
+			this.Tick+=new System.EventHandler(FixDataGridTabbing_Tick);
 			// Fires 25 ms after the cell change, so the grid has finished its own move before
 			// CurrentCell is read.
 			this.Interval = 25;
@@ -559,7 +559,7 @@ namespace EnvoyWatch
 		}
   
 
-		private void t_fuckme_Tick(object sender, System.EventArgs e)
+		private void FixDataGridTabbing_Tick(object sender, System.EventArgs e)
 		{
 			Stop();
 			if(last_ColumnNumber == -1 || last_RowNumber == -1)
