@@ -63,11 +63,10 @@ namespace EnvoyWatch
 				RectangleF rect = new RectangleF(0,0, 1000,1000);
 		
 				CharacterRange[] ranges = { new CharacterRange(0,text.Length) };
-				Region[] regions = new Region[1];
 		
 				format.SetMeasurableCharacterRanges(ranges);
 		
-				regions = gfx.MeasureCharacterRanges(text,font, rect,
+				Region[] regions = gfx.MeasureCharacterRanges(text,font, rect,
 					format);
 				rect = regions[0].GetBounds(gfx);
 				regions[0].Dispose();

@@ -43,8 +43,8 @@ namespace EnvoyWatch
             try
             {
                 Descriptor d = (Descriptor)obj;
-                if (d.val == val) { d = null; return true; }
-                else { d = null; return false; }
+                if (d.val == val) { return true; }
+                else { return false; }
             }
             catch { return false; }
         }

@@ -70,7 +70,7 @@ namespace EnvoyWatch
 			{ di = (displaycalib)displaycalib.Load("displaycalib.xml",typeof(displaycalib)); }
 			catch (Exception e)
 			{
-				MessageBox.Show(this,e.Message.ToString()); 
+				MessageBox.Show(this,e.Message); 
 				// A missing or unreadable file falls back to zeros, which are shown as "0.000".
 				di = new displaycalib();
 			}

@@ -46,7 +46,7 @@ namespace EnvoyWatch
             // cut to 254.
             StringBuilder temp = new StringBuilder(255);
             // A missing key or section returns DefaultValue.
-            int i = GetPrivateProfileString(Section, Key, DefaultValue, temp, 255, this.path);
+            GetPrivateProfileString(Section, Key, DefaultValue, temp, 255, this.path);
             return temp.ToString();
 
         }

@@ -404,7 +404,7 @@ namespace EnvoyWatch
             {
                 // inuse is cleared on both paths so a failed paint does not block later paints and
                 // the waiting setters.
-                MessageBox.Show(this, ex.Message.ToString(), "In LensView");
+                MessageBox.Show(this, ex.Message, "In LensView");
                 inuse = false;
             }
             inuse = false;
@@ -659,7 +659,7 @@ namespace EnvoyWatch
             {
                 // On failure dst stays partly filled, and the indices reached are shown.
                 MessageBox.Show(this, "Shape conversion error! x=" + i.ToString() +
-                    " y=" + j.ToString() + "\n" + exc.Message.ToString());
+                    " y=" + j.ToString() + "\n" + exc.Message);
             }
         }
 

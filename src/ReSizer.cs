@@ -252,14 +252,14 @@ namespace EnvoyWatch
 							int oh = (int)(loc.getDefH() * hf / 100);
 							hf = wf;
 							int nh = (int)(loc.getDefH() * hf / 100);
-							yoffset = (int)((oh - nh) / 2);
+							yoffset = (oh - nh) / 2;
 						}
 						else
 						{
 							int ow = (int)(loc.getDefW() * wf / 100);
 							wf = hf;
 							int nw = (int)(loc.getDefW() * wf / 100);
-							xoffset = (int)((ow - nw) / 2);
+							xoffset = (ow - nw) / 2;
 						}
 				}
 				if (ctl.GetType().ToString().IndexOf("CustDataGrid") != -1 || ctl.GetType().ToString() == "System.Windows.Forms.DataGrid")

@@ -357,8 +357,6 @@ namespace EnvoyWatch
                     AddToList("Ready...");
                     while (threadshouldrun)
                     {
-                        // oldwtcount is assigned here but never read after this.
-                        int oldwtcount = wtcount;
                         Application.DoEvents();
                         while (cb.CharsWaiting() != 0)
                         {
@@ -401,15 +399,15 @@ namespace EnvoyWatch
                                         // exchange with the tracer.
                                         cb.SendBlocked(new byte[] { (byte)WECO_ACK });
                                         cb.SendBlocked(sendbuff);
-                                        double dbl = ((double)wt.dbl) / 100.0;
-                                        double circ = ((double)wt.circ) / 100.0;
+                                        double dbl = wt.dbl / 100.0;
+                                        double circ = wt.circ / 100.0;
                                         double[] points = new double[512];
                                         double[] w = new double[512];
-                                        w[0] = ((double)wt.startpoint);
+                                        w[0] = wt.startpoint;
                                         // Packs the trace into 512 slots: slot 0 is the start
                                         // point and slots 1..511 come from points[0..510].
                                         for (int i = 1; i < 512; i++)
-                                            w[i] = ((double)wt.points[i - 1]);
+                                            w[i] = wt.points[i - 1];
                                         // Rotates by a quarter turn: w[0..383] moves to
                                         // points[128..511], and w[384..511] wraps round to
                                         // points[0..127]. For example, w[0] ends up in points[128]
@@ -422,7 +420,7 @@ namespace EnvoyWatch
                                         // array stays in hundredths, because WriteOutShape writes
                                         // the values as they are, formatted with F0.
                                         for (int i = 0; i < 512; i++)
-                                            w[i] = ((double)points[i]) / 100.0;
+                                            w[i] = points[i] / 100.0;
                                         LV.pt = w;
                                         // LV.Rotate is called with 256, half of the 512 points,
                                         // right after LV.pt is set and before the redraw.
@@ -435,7 +433,7 @@ namespace EnvoyWatch
                                     }
                                     catch (System.Exception ex)
                                     {
-                                        AddToList(ex.Message.ToString());
+                                        AddToList(ex.Message);
                                         AddToList("Packet unverified");
                                         // Any failure between deserializing and writing the shape
                                         // answers the tracer with a NAK instead of the ACK and
@@ -451,7 +449,7 @@ namespace EnvoyWatch
                                     // overwrites it in place.
                                     if (controlchar)
                                     {
-                                        buf[wtcount] &= (byte)0x7F;
+                                        buf[wtcount] &= 0x7F;
                                         controlchar = false;
                                         wtcount++;
                                     }
@@ -477,7 +475,7 @@ namespace EnvoyWatch
             }
             catch (CommPortException ex)
             {
-                AddToList("Error " + ex.Message.ToString());
+                AddToList("Error " + ex.Message);
             }
             AddToList("Communications stopped");
         }
@@ -523,7 +521,7 @@ namespace EnvoyWatch
                                 if (job == 0) // get job #
                                 {
                                     job = 1;
-                                    AddToList("Receiving job " + cstr.ToString());
+                                    AddToList("Receiving job " + cstr);
                                     duetime = System.DateTime.Now.AddSeconds(15);
                                 }
                                 // A DBL line that is empty or no number, or a shape line that is
@@ -599,7 +597,7 @@ namespace EnvoyWatch
             }
             catch (CommPortException ex)
             {
-                AddToList("Error " + ex.Message.ToString());
+                AddToList("Error " + ex.Message);
             }
             AddToList("Communications stopped");
         }
@@ -644,7 +642,7 @@ namespace EnvoyWatch
                                 if (job == 0) // get job #
                                 {
                                     job = 1;
-                                    AddToList("Receiving job "+cstr.ToString());
+                                    AddToList("Receiving job "+cstr);
                                     duetime = System.DateTime.Now.AddSeconds(15);
                                 }
                                 // A DBL line that is empty or no number drops the job.
@@ -674,8 +672,7 @@ namespace EnvoyWatch
                                     else
                                     {
                                         t[1] = (byte)chin;
-                                        Optronics_Word Ophw = new Optronics_Word();
-                                        Ophw = (Optronics_Word) RawDeserialize(t, typeof(Optronics_Word));
+                                        Optronics_Word Ophw = (Optronics_Word) RawDeserialize(t, typeof(Optronics_Word));
                                         wordstate = 0;
                                         // The word is in hundredths, so 1250 gives 12.50.
                                         wt3[points] = Ophw.wd / 100.0;
@@ -730,7 +727,7 @@ namespace EnvoyWatch
             }
             catch (CommPortException ex)
             {
-                AddToList("Error " + ex.Message.ToString());
+                AddToList("Error " + ex.Message);
             }
             AddToList("Communications stopped");
         }
@@ -783,13 +780,13 @@ namespace EnvoyWatch
                                     // The JOB and DBL headers each reset the point count, so a new
                                     // job never mixes with leftover points.
                                     jobname = cstr.Substring(4).TrimStart(' ').TrimEnd(' ');
-                                    AddToList("Receiving job " + jobname.ToString());
+                                    AddToList("Receiving job " + jobname);
                                     points = 0;
                                 }
                                 else if (cstr.IndexOf("DBL ") == 0)
                                 {
                                     dbl = cstr.Substring(4).TrimStart(' ').TrimEnd(' ');
-                                    AddToList("DBL "+dbl.ToString());
+                                    AddToList("DBL "+dbl);
                                     points = 0;
                                 }
                                	else
@@ -854,7 +851,7 @@ namespace EnvoyWatch
             }
             catch (CommPortException ex)
             {
-                AddToList("Error " + ex.Message.ToString());
+                AddToList("Error " + ex.Message);
             }
             AddToList("Communications stopped");
         }
@@ -924,7 +921,7 @@ namespace EnvoyWatch
                                 {
                                     InnovationsInfo ii;
                                     jobname = cstr;
-                                    AddToList("Looking for job " + jobname.ToString());
+                                    AddToList("Looking for job " + jobname);
                                     ii = new InnovationsInfo(jobname);
                                     if (ii.jobexists == false)
                                     {
@@ -932,7 +929,7 @@ namespace EnvoyWatch
                                     }
                                     else
                                     {
-                                        double[] wt,wt2;
+                                        double[] wt;
                                         int i;
 
                                         wt = new double[100];
@@ -1025,7 +1022,7 @@ namespace EnvoyWatch
             }
             catch (CommPortException ex)
             {
-                AddToList("Error " + ex.Message.ToString());
+                AddToList("Error " + ex.Message);
             }
             AddToList("Communications stopped");
         }
@@ -1045,7 +1042,6 @@ namespace EnvoyWatch
             int center = points / 2;
             for (i = 0; i < points; i++)
             {
-                center = points / 2;
                 if (i <= center)
                     ret[i] = pt[(center - i)];
                 else
@@ -1266,7 +1262,7 @@ namespace EnvoyWatch
                 else
                 {
                     b = cb.GetChar();
-                    ret += ASCIIEncoding.ASCII.GetString(new byte[] { (byte)b }, 0, 1);
+                    ret += ASCIIEncoding.ASCII.GetString(new byte[] { b }, 0, 1);
                     // Reading stops at ACK, NAK or this SOM byte. A CTL byte throws away
                     // everything read so far, so the packet restarts from it.
                     if (b == ACK)
@@ -1276,28 +1272,28 @@ namespace EnvoyWatch
                     else if (b == SOM)
                         timeout = true;
                     else if (b == CTL)
-                        ret=ASCIIEncoding.ASCII.GetString(new byte[] { (byte)b }, 0, 1);
+                        ret=ASCIIEncoding.ASCII.GetString(new byte[] { b }, 0, 1);
                 }
             } while (!timeout);
             Application.DoEvents();
             b = 0x7E;
-            ret = ret.Replace(ASCIIEncoding.ASCII.GetString(new byte[] { (byte)b }, 0, 1), "");
+            ret = ret.Replace(ASCIIEncoding.ASCII.GetString(new byte[] { b }, 0, 1), "");
             b = 0x7F;
-            ret = ret.Replace(ASCIIEncoding.ASCII.GetString(new byte[] { (byte)b }, 0, 1), "");
+            ret = ret.Replace(ASCIIEncoding.ASCII.GetString(new byte[] { b }, 0, 1), "");
             b = EOM;
-            ret = ret.Replace(ASCIIEncoding.ASCII.GetString(new byte[] { (byte)b }, 0, 1), "");
+            ret = ret.Replace(ASCIIEncoding.ASCII.GetString(new byte[] { b }, 0, 1), "");
             b = SOM;
-            ret = ret.Replace(ASCIIEncoding.ASCII.GetString(new byte[] { (byte)b }, 0, 1), "");
+            ret = ret.Replace(ASCIIEncoding.ASCII.GetString(new byte[] { b }, 0, 1), "");
             b = CTL;
-            ret = ret.Replace(ASCIIEncoding.ASCII.GetString(new byte[] { (byte)b }, 0, 1), "");
+            ret = ret.Replace(ASCIIEncoding.ASCII.GetString(new byte[] { b }, 0, 1), "");
             if (ret.Length > 2)
             {
                 b = ACK;
                 // These Replace results are discarded, so ACK and NAK stay in ret. SendOMAPacket
                 // relies on ret[0] being ACK.
-                ret.Replace(ASCIIEncoding.ASCII.GetString(new byte[] { (byte)b }, 0, 1), "");
+                ret.Replace(ASCIIEncoding.ASCII.GetString(new byte[] { b }, 0, 1), "");
                 b = NAK;
-                ret.Replace(ASCIIEncoding.ASCII.GetString(new byte[] { (byte)b }, 0, 1), "");
+                ret.Replace(ASCIIEncoding.ASCII.GetString(new byte[] { b }, 0, 1), "");
             }
             return ret;
         }
@@ -1337,12 +1333,6 @@ namespace EnvoyWatch
                     Modelist = new Hashtable();
                     TRClist = new Hashtable();
                     DEFlist = new Hashtable();
-                        jobno = 0;
-                    ACK = (byte)0x06;
-                    cr = (char)(0x0D);
-                    lf = (char)(0x0A);
-                    eom = (char)(0x1E);
-                    wt = new double[512];
                     duetime = System.DateTime.Now.AddSeconds(15);
                     AddToList("Ready...");
                     while (threadshouldrun)
@@ -1359,7 +1349,7 @@ namespace EnvoyWatch
                             // generic REQ= and ANS= branches, which would match them too.
                             if (s.IndexOf("REQ=INI") != -1)
                             {
-                                cb.SendBlocked(ASCIIEncoding.ASCII.GetString(new byte[] { (byte)ACK }, 0, 1));
+                                cb.SendBlocked(ASCIIEncoding.ASCII.GetString(new byte[] { ACK }, 0, 1));
                                 if (SendOMAPacket(cb, "ANS=INI" + cr + lf + "STATUS=0" + cr + lf))
                                     AddToList("Device connecting");
 
@@ -1405,7 +1395,7 @@ namespace EnvoyWatch
                                 } while (pos != -1);
                                 AddToList("D="+dos);
                                 Modelist[jobno] = dos;
-                                cb.SendBlocked(ASCIIEncoding.ASCII.GetString(new byte[] { (byte)ACK }, 0, 1));
+                                cb.SendBlocked(ASCIIEncoding.ASCII.GetString(new byte[] { ACK }, 0, 1));
                                 if (SendOMAPacket(cb, "ANS=INI" + cr + lf + "STATUS=0" + cr + lf + "DEF=" + model +";"+jobno+ cr + lf +"TRCFMT="+tracfmt+ cr + lf))
                                 {
                                     AddToList("Device "+model+" assigned id "+jobno);
@@ -1438,7 +1428,7 @@ namespace EnvoyWatch
                                     AddToList("TRCFMT="+tracfmt);
                                     tracline = "TRCFMT=" + tracfmt + cr + lf;
                                 }
-                                cb.SendBlocked(ASCIIEncoding.ASCII.GetString(new byte[] { (byte)ACK }, 0, 1));
+                                cb.SendBlocked(ASCIIEncoding.ASCII.GetString(new byte[] { ACK }, 0, 1));
                                 if (SendOMAPacket(cb, "ANS=" + pname + cr + lf + "JOB=" + jobname + cr + lf + "STATUS=0" + cr + lf + tracline))
                                     AddToList("Request to send job "+jobname);
                             }
@@ -1473,15 +1463,14 @@ namespace EnvoyWatch
                                             goforit = false;
                                         pos=newpos;
                                     }
-                                    rvalues = rvalues.Replace(((char)cr).ToString(), ";");
+                                    rvalues = rvalues.Replace(cr.ToString(), ";");
                                     rvalues = rvalues.Replace("R=", "");
-                                    pos = rvalues.IndexOf(((char)eom).ToString());
+                                    pos = rvalues.IndexOf(eom.ToString());
                                     if (pos != -1)
                                         rvalues = rvalues.Substring(0, pos);
                                     int i;
                                     string iline;
                                     int points = 0;
-                                    string rvalues2 = "";
                                     double[] wt2 = new double[1024];
                                     // Values are in hundredths. Zeros, entries that are no number
                                     // and one-character entries are skipped, and at most 1024
@@ -1501,7 +1490,6 @@ namespace EnvoyWatch
                                             {
                                                 wt2[points] = dval;
                                                 points++;
-                                                rvalues2 += dval.ToString("N2")+"\r\n";
                                             }
                                         }
                                     }
@@ -1545,7 +1533,7 @@ namespace EnvoyWatch
                                     {
                                     }
                                 }
-                                cb.SendBlocked(ASCIIEncoding.ASCII.GetString(new byte[] { (byte)ACK }, 0, 1));
+                                cb.SendBlocked(ASCIIEncoding.ASCII.GetString(new byte[] { ACK }, 0, 1));
                                 if (SendOMAPacket(cb, "ANS=" + pname + cr + lf + "JOB=" + jobname + cr + lf + "STATUS=0" + cr + lf))
                                     AddToList("Device connecting");
                             }
@@ -1557,7 +1545,7 @@ namespace EnvoyWatch
             }
             catch (CommPortException ex)
             {
-                AddToList("Error " + ex.Message.ToString());
+                AddToList("Error " + ex.Message);
             }
             AddToList("Communications stopped");
             return;

@@ -128,7 +128,7 @@ namespace EnvoyWatch
 				
 					// The loop steps j once more after the first pixel found outside the region,
 					// so j is that pixel plus one; 101 steps gives a radius of 2.02.
-					dst[i] = (double)j / (double)workingSize;
+					dst[i] = j / workingSize;
 				
 				}
 
@@ -245,7 +245,7 @@ namespace EnvoyWatch
 				sw.Close();
 			}	catch (Exception e) {
 				// Save failures are shown to the user, not thrown.
-				MessageBox.Show(e.Message.ToString(), "Saving print settings error!", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+				MessageBox.Show(e.Message, "Saving print settings error!", MessageBoxButtons.OK, MessageBoxIcon.Stop);
 			}
 		}
 
@@ -268,9 +268,7 @@ namespace EnvoyWatch
 		
 				objStringFormat.SetMeasurableCharacterRanges(arrCharRange);
 
-				Region[] arrRegion = new Region[1];
-
-				arrRegion  = objGraphics.MeasureCharacterRanges(text, font, layoutRect, objStringFormat);
+				Region[] arrRegion = objGraphics.MeasureCharacterRanges(text, font, layoutRect, objStringFormat);
 
 				layoutRect = arrRegion[0].GetBounds(objGraphics);
 				arrRegion[0].Dispose();
