@@ -1135,8 +1135,8 @@ namespace EnvoyWatch
         public string StandardizeOMAstring(string ins)
         {
             Application.DoEvents();
-            char cr = (char)(0x0D);
-            char lf = (char)(0x0A);
+            char cr = (char)CR;
+            char lf = (char)LF;
             while (ins.IndexOf(cr.ToString() + lf.ToString()) != -1)
                 ins = ins.Replace(cr.ToString() + lf.ToString(), cr.ToString());
             while (ins.IndexOf(lf.ToString() + cr.ToString()) != -1)
@@ -1154,7 +1154,7 @@ namespace EnvoyWatch
         {
             Application.DoEvents();
             int pos;
-            char cr = (char)(0x0D);
+            char cr = (char)CR;
             pos = ins.IndexOf(field + "=");
             // Returns the field's value up to the next CR. When the field starts the text and the
             // text holds no CR at all, Substring throws.
@@ -1188,7 +1188,7 @@ namespace EnvoyWatch
         {
             Application.DoEvents();
             int i;
-            char cr = (char)(0x0D);
+            char cr = (char)CR;
             i = ins.IndexOf(field + "=", startat);
             if (i == 0)
                 ins = ins.Substring(0, ins.IndexOf(cr));
@@ -1322,8 +1322,8 @@ namespace EnvoyWatch
                 Hashtable Modelist,TRClist,DEFlist;
                 int jobno=0;
                 byte ACK = (byte)0x06;
-                char cr = (char)(0x0D);
-                char lf = (char)(0x0A);
+                char cr = (char)CR;
+                char lf = (char)LF;
                 char eom = (char)(0x1E);
                 double[] wt = new double[512];
                 System.DateTime duetime;
