@@ -322,8 +322,8 @@ namespace EnvoyWatch
                     // Pixels per unit: the smaller of the height and width fits, so the whole
                     // drawing fits. In a 280×168 control with maxy 20, height allows 4.2 and width
                     // allows 280/118 ≈ 2.37, so 2.37 is used.
-                    double cenlen = ((double)this.Height / (maxy * 2));
-                    double widlen = ((double)this.Width / alllen);
+                    double cenlen = this.Height / (maxy * 2);
+                    double widlen = this.Width / alllen;
                     if (widlen < cenlen) cenlen = widlen;
                     cenlen = CheckForCalibration(cenlen);
 
