@@ -43,8 +43,7 @@ namespace EnvoyWatch
             try
             {
                 Descriptor d = (Descriptor)obj;
-                if (d.val == val) { return true; }
-                else { return false; }
+                return d.val == val;
             }
             catch { return false; }
         }
